@@ -1,0 +1,23 @@
+using Xamarin.Forms;
+
+using VelneNia.CustomMessage;
+using VelneNia.DataAccessLayer;
+using VelneNia.DependencyInterfaces;
+using VelneNia.Services;
+using VelneNia.Utilities;
+
+namespace VelneNia.ViewModels
+{
+    public enum ContactCallbacks
+    {
+        /// <summary>
+        /// Error is 0, so an unset callback value reads as Error.
+        /// </summary>
+        Error,
+        Success,
+        GotContact,
+        AddedContact,
+        EditedContact,
+        DeletedContact
+    }
+}
