@@ -25,7 +25,7 @@ namespace VelneNia
             // Resize mode shrinks the window when the soft keyboard opens, so web view inputs are
             // not hidden beneath it.
             Xamarin.Forms.PlatformConfiguration.AndroidSpecific.Application.SetWindowSoftInputModeAdjust(this, Xamarin.Forms.PlatformConfiguration.AndroidSpecific.WindowSoftInputModeAdjust.Resize);
-            MainPage = new HybridWebViewPage();
+            MainPage = new HybridWebViewPageCS();
 
         }
 

@@ -7,7 +7,6 @@ using System.Collections.Generic;
 using System.Linq.Expressions;
 using System.Threading.Tasks;
 using VelneNia.Utilities;
-using VelneNia.Exceptions;
 using VelneNia.IonicRelated;
 using Newtonsoft.Json;
 using System.Text;

@@ -329,7 +329,7 @@ namespace VelneNia.DataAccessLayer
                 return null;
             }
 
-            foundCall.PreFillInformation();
+            PreFillInformation(foundCall);
 
 
             #region project information
@@ -525,7 +525,7 @@ namespace VelneNia.DataAccessLayer
                                 calls.RemoveAll(item => item.Identifier == deletedCallMobileDelta.Identifier);
                             }
                         }
-                        calls.PreFillInformation();
+                        PreFillInformation(calls);
                         // With returnResults false the results go to the UI callback and the task
                         // yields null.
                         if (!returnResults)

@@ -20,7 +20,8 @@ namespace VelneNia.DataAccessLayer
         ContactImage,
         Matter,
         Users,
-        Relations = 99
+        Relations = 99,
+        All = 100
 	}
 
     public enum OperationActions

@@ -5,7 +5,6 @@ using System.Text.RegularExpressions;
 using System.Text;
 using SQLite.Net;
 using SQLite.Net.Attributes;
-using VelneNia.DataAccessLayer.FilterCriteria;
 using VelneNia.Utilities;
 using VelneNia.IonicRelated;
 using Newtonsoft.Json;

@@ -6,7 +6,6 @@ using SQLite.Net.Attributes;
 using System.Text;
 using VelneNia.Utilities;
 using VelneNia.IonicRelated;
-using VelneNia.Logic;
 
 namespace VelneNia.DataAccessLayer
 {

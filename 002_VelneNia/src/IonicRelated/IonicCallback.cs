@@ -3,13 +3,11 @@ using System.Collections.Generic;
 using VelneNia.DependencyInterfaces;
 using System.Text;
 using System.Linq;
-using VelneNia.Repositories;
 using VelneNia.DataAccessLayer;
 using Xamarin.Forms;
 using VelneNia.ViewModels;
 using Newtonsoft.Json;
 using VelneNia.Utilities;
-using VelneNia.Views;
 using System.Threading.Tasks;
 using System.Diagnostics;
 namespace VelneNia.IonicRelated {

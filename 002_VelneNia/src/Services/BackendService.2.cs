@@ -5,7 +5,6 @@ using Xamarin.Forms;
 using Newtonsoft.Json.Serialization;
 using Newtonsoft.Json;
 
-using VelneNia.CustomMessage;
 using VelneNia.DataAccessLayer;
 using VelneNia.DependencyInterfaces;
 using VelneNia.Utilities;

@@ -172,8 +172,8 @@ namespace VelneNia.Services
             {
                 // Token errors always broadcast with display on and an empty message, ignoring
                 // what the caller passed, so the user is always told to sign in again.
-                case BackendErrorCode.InvalidAccessToken:
-                case BackendErrorCode.AccessTokenHasExpired:
+                case BackendErrorCode.FailedWithInvalidAccessToken:
+                case BackendErrorCode.FailedWithExpiredBackendSession:
                     IonicBroadcast.BackendErrorMessage(errorCode,"",true);
                     break;
                 // A timeout always shows the fixed "Connection Timeout" text without display,

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using VelneNia.DataAccessLayer.Contact;
+using static VelneNia.DataAccessLayer.Contact;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 

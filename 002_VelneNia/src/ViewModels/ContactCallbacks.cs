@@ -1,6 +1,5 @@
 using Xamarin.Forms;
 
-using VelneNia.CustomMessage;
 using VelneNia.DataAccessLayer;
 using VelneNia.DependencyInterfaces;
 using VelneNia.Services;

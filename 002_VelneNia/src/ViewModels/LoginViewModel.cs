@@ -7,6 +7,7 @@ using VelneNia.IonicRelated;
 using VelneNia.DependencyInterfaces;
 using VelneNia.Services;
 using Xamarin.Forms;
+using ConstantData = VelneNia.DataAccessLayer.SessionParameter;
 
 namespace VelneNia.ViewModels
 {

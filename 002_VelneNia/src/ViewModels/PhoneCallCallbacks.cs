@@ -3,7 +3,6 @@ using VelneNia.DataAccessLayer;
 using VelneNia.DependencyInterfaces;
 using VelneNia.Services;
 using VelneNia.Utilities;
-using VelneNia.CustomMessage;
 
 namespace VelneNia.ViewModels
 {
