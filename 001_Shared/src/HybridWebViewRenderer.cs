@@ -11,7 +11,6 @@ using Java.Lang;
 using Newtonsoft.Json;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
-using VelneNia.Repository;
 
 namespace Shared
 {

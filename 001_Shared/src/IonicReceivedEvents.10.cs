@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using VelneNia.DataAccessLayer;
-using VelneNia.Graphql;
-using VelneNia.Helpers;
 using VelneNia.IonicRelated;
 using VelneNia.Services;
 using Android;
@@ -18,7 +16,6 @@ using Android.OS;
 using Android.Views;
 using Android.Webkit;
 using Android.Widget;
-using Graphql;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Java.Interop;
@@ -75,7 +72,7 @@ namespace Shared
                             // still has its relation row, so without the delta check a deleted
                             // item would reappear here. The delta list is fetched again for each
                             // relation, so the cost grows with the number of linked items.
-                            if ((ca != null) && ca.AddToActivity && !(EntityMobileDelta.GetEntityMobileDelta(EntityTypes.Calendar, EntityMobileDelta.DeltaTypes.DeleteLocal).Exists(item => item.Identifier == ca.Identifier)))
+                            if ((ca != null) && ca.AddToActivity && !(EntityMobileDelta.GetEntityMobileDelta(EntityTypes.Calendar, EntityMobileDelta.DeltaTypes.Deleted).Exists(item => item.Identifier == ca.Identifier)))
                             {
                                 ca.Matters = new List<Matter> { matter };
                                 calendars.Add(ca);
@@ -94,7 +91,7 @@ namespace Shared
                             ca = VelneNia.DataAccessLayer.Call.GetCallDetails(r.RightEntityIdentifier, r.RightEntityExternalIdentifier, false);
                             // Same rule as for calendar entries: skip missing items, items not
                             // marked for the activity, and items waiting on a local delete.
-                            if ((ca != null) && ca.AddToActivity && !(EntityMobileDelta.GetEntityMobileDelta(EntityTypes.Call, EntityMobileDelta.DeltaTypes.DeleteLocal).Exists(item => item.Identifier == ca.Identifier)))
+                            if ((ca != null) && ca.AddToActivity && !(EntityMobileDelta.GetEntityMobileDelta(EntityTypes.Call, EntityMobileDelta.DeltaTypes.Deleted).Exists(item => item.Identifier == ca.Identifier)))
                             {
                                 ca.Matters = new List<Matter> { matter };
                                 calls.Add(ca);
@@ -112,7 +109,7 @@ namespace Shared
                             VelneNia.DataAccessLayer.Note n = null;
                             n = VelneNia.DataAccessLayer.Note.GetNoteDetails(r.RightEntityIdentifier, r.RightEntityExternalIdentifier, false);
                             // Same filter as above, applied to notes.
-                            if ((n != null) && n.AddToActivity && !(EntityMobileDelta.GetEntityMobileDelta(EntityTypes.Note, EntityMobileDelta.DeltaTypes.DeleteLocal).Exists(item => item.Identifier == n.Identifier)))
+                            if ((n != null) && n.AddToActivity && !(EntityMobileDelta.GetEntityMobileDelta(EntityTypes.Note, EntityMobileDelta.DeltaTypes.Deleted).Exists(item => item.Identifier == n.Identifier)))
                             {
                                 n.Matters = new List<Matter> { matter };
                                 notes.Add(n);
@@ -122,7 +119,7 @@ namespace Shared
                 }
                 if (isToDoEnabled)
                 {
-                    var todoRelations = TangoRelation.GetRelationsWithLeftIdentifier(matterIdentifier, EntityTypes.Matter, EntityTypes.ToDo);
+                    var todoRelations = TangoRelation.GetRelationsWithLeftIdentifier(matterIdentifier, EntityTypes.Matter, EntityTypes.ToDos);
                     if (todoRelations.Count > 0)
                     {
                         foreach (var r in todoRelations)
@@ -130,7 +127,7 @@ namespace Shared
                             VelneNia.DataAccessLayer.ToDos t = null;
                             t = VelneNia.DataAccessLayer.ToDos.GetToDosDetails(r.RightEntityIdentifier, r.RightEntityExternalIdentifier, false);
                             // Same filter as above, applied to to-dos.
-                            if ((t != null) && t.AddToActivity && !(EntityMobileDelta.GetEntityMobileDelta(EntityTypes.ToDo, EntityMobileDelta.DeltaTypes.DeleteLocal).Exists(item => item.Identifier == t.Identifier)))
+                            if ((t != null) && t.AddToActivity && !(EntityMobileDelta.GetEntityMobileDelta(EntityTypes.ToDos, EntityMobileDelta.DeltaTypes.Deleted).Exists(item => item.Identifier == t.Identifier)))
                             {
                                 t.Matters = new List<Matter> { matter };
                                 todos.Add(t);
@@ -152,7 +149,7 @@ namespace Shared
         }
 
         /// <summary>
-        /// Saves a new matter locally and queues it for sync. HasError with ErrorType.Create marks
+        /// Saves a new matter locally and queues it for sync. HasError with ErrorType.NewToUpload marks
         /// the row as not yet accepted by the server, so sync knows to send it as a create. The
         /// upsert has to happen before the SaveLocal delta is recorded.
         /// </summary>
@@ -166,14 +163,14 @@ namespace Shared
             {
                 var m = JsonConvert.DeserializeObject<Matter>(d);
                 m.HasError = true;
-                m.ErrorType = ErrorType.Create;
+                m.ErrorType = ErrorType.NewToUpload;
                 Matter.UpsertMatter(m);
                 EntityMobileDelta.ProcessEntityMobileDelta(new EntityMobileDelta
                 {
                     EntityType = EntityTypes.Matter,
                     Identifier = m.Identifier,
                     ExternalIdentifier = m.ExternalIdentifier,
-                    DeltaType = EntityMobileDelta.DeltaTypes.SaveLocal
+                    DeltaType = EntityMobileDelta.DeltaTypes.Added
                 });
                 HideSpinner(string.Empty);
                 // Read back after saving so the page gets the stored form of the matter rather
@@ -212,18 +209,18 @@ namespace Shared
                     x.ExternalIdentifier = _m.ExternalIdentifier;
 
                 x.HasError = true;
-                x.ErrorType = ErrorType.Edit;
+                x.ErrorType = ErrorType.NotSynced;
                 // A matter that still has no server id was never synced, so sync must send it as a
                 // create, not an edit.
                 if (x.ExternalIdentifier == null)
-                    x.ErrorType = ErrorType.Create;
+                    x.ErrorType = ErrorType.NewToUpload;
                 Matter.UpsertMatter(x);
                 EntityMobileDelta.ProcessEntityMobileDelta(new EntityMobileDelta
                 {
                     EntityType = EntityTypes.Matter,
                     Identifier = x.Identifier,
                     ExternalIdentifier = x.ExternalIdentifier,
-                    DeltaType = EntityMobileDelta.DeltaTypes.EditLocal
+                    DeltaType = EntityMobileDelta.DeltaTypes.Updated
                 });
                 HideSpinner(string.Empty);
                 x = Matter.GetMatterDetails(x.Identifier, x.ExternalIdentifier);
@@ -267,7 +264,7 @@ namespace Shared
                     EntityType = EntityTypes.Matter,
                     Identifier = m.Identifier,
                     ExternalIdentifier = m.ExternalIdentifier,
-                    DeltaType = EntityMobileDelta.DeltaTypes.DeleteLocal
+                    DeltaType = EntityMobileDelta.DeltaTypes.Deleted
                 });
                 HideSpinner(string.Empty);
                 IonicCallback.DeleteMatter(m.Identifier.ToString(), true);
@@ -364,7 +361,7 @@ namespace Shared
                 var relation = Contact.GetContactWithIdentifier(r.RightEntityIdentifier);
                 if ((matter != null) && (relation != null))
                 {
-                    TangoRelation.UpsertRelation(EntityTypes.Matter, matter, EntityTypes.Contact, relation, r.RelationName, TangoRelation.StatusTypes.ClientCreated, r.ExternalIdentifier);
+                    TangoRelation.UpsertRelation(EntityTypes.Matter, matter, EntityTypes.Contact, relation, r.RelationName, TangoRelation.StatusTypes.Added, r.ExternalIdentifier);
                     HideSpinner(string.Empty);
                     IonicCallback.AddMatterRelation(true, r.Identifier, r.ExternalIdentifier);
                 }
@@ -397,7 +394,7 @@ namespace Shared
                 {
                     // Same upsert as when adding a link, but marked ClientModified so sync sends
                     // it as an update.
-                    TangoRelation.UpsertRelation(EntityTypes.Matter, matter, EntityTypes.Contact, relation, r.RelationName, TangoRelation.StatusTypes.ClientModified, r.ExternalIdentifier);
+                    TangoRelation.UpsertRelation(EntityTypes.Matter, matter, EntityTypes.Contact, relation, r.RelationName, TangoRelation.StatusTypes.Updated, r.ExternalIdentifier);
                     HideSpinner(string.Empty);
                     IonicCallback.EditMatterRelation(true);
                 }
@@ -431,7 +428,7 @@ namespace Shared
                     // Unlinking keeps the relation row and marks it ClientDeleted so sync can
                     // remove it on the server. Because the row stays, DeleteMatter still sees it
                     // until sync has finished.
-                    TangoRelation.UpsertRelation(EntityTypes.Matter, matter, EntityTypes.Contact, relation, r.RelationName, TangoRelation.StatusTypes.ClientDeleted, r.ExternalIdentifier);
+                    TangoRelation.UpsertRelation(EntityTypes.Matter, matter, EntityTypes.Contact, relation, r.RelationName, TangoRelation.StatusTypes.Deleted, r.ExternalIdentifier);
                     HideSpinner(string.Empty);
                     IonicCallback.DeleteMatterRelation(true, r.Identifier);
                 }

@@ -14,7 +14,6 @@ using Java.Interop;
 
 using Newtonsoft.Json.Linq;
 using Xamarin.Forms;
-using static VelneNia.IonicRelated.IonicWebViewModel;
 
 namespace Shared
 {

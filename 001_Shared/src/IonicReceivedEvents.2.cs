@@ -4,17 +4,13 @@ using Android.Webkit;
 using Android.Util;
 using Android.App;
 using Android.Net;
-using VelneNia.Managers;
 using Java.Interop;
 using Java.Lang;
 using Android.OS;
-using VelneNia.Droid;
-using VelneNia.IOS;
 using VelneNia.IonicRelated;
 using System.Net.Mail;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
-using VelneNia.Contracts.Communication;
 using Shared;
 using Boolean = System.Boolean;
 using Environment = System.Environment;
@@ -23,7 +19,6 @@ using Object = Java.Lang.Object;
 using Type = System.Type;
 using Uri = System.Uri;
 using VelneNia.DataAccessLayer;
-using VelneNia.Common;
 
 namespace Shared
 {
@@ -90,7 +85,7 @@ namespace Shared
                                 // ["spouse","client"] yields two relations.
                                 foreach (string relationType in relationTypes)
                                 {
-                                    TangoRelation.UpsertRelation(EntityTypes.Contact, relatedC, EntityTypes.Contact, contact, relationType, TangoRelation.StatusTypes.Active, "");
+                                    TangoRelation.UpsertRelation(EntityTypes.Contact, relatedC, EntityTypes.Contact, contact, relationType, TangoRelation.StatusTypes.Added, "");
                                 }
                             }
                         }
@@ -110,7 +105,7 @@ namespace Shared
                                 {
                                     foreach (string relationType in relationTypes)
                                     {
-                                        TangoRelation.UpsertRelation(EntityTypes.Matter, relatedM, EntityTypes.Contact, contact, relationType, TangoRelation.StatusTypes.Active, "");
+                                        TangoRelation.UpsertRelation(EntityTypes.Matter, relatedM, EntityTypes.Contact, contact, relationType, TangoRelation.StatusTypes.Added, "");
                                     }
                                 }
                             }
@@ -119,7 +114,7 @@ namespace Shared
 
                 }
                 else {
-                    IonicBroadcast.BackendErrorMessage(VelneNia.Services.BackendErrorCode.MissingParameter, "Related Contact must have parent entity", true, "");
+                    IonicBroadcast.BackendErrorMessage(VelneNia.Services.BackendErrorCode.ErrorWithInformation, "Related Contact must have parent entity", true, "");
                     throw new Exception();                
                 }
 

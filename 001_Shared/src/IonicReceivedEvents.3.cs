@@ -55,10 +55,10 @@ namespace Shared
 				// Every edit is flagged as pending sync. A payload without an external identifier
 				// is marked Both and inherits the stored one, which needs an existing contact.
 				contactModified.HasError = true;
-				contactModified.ErrorType = ErrorType.MobileToWebCreate;
+				contactModified.ErrorType = ErrorType.NotSynced;
 				if (contactModified.ExternalIdentifier == null)
 				{
-					contactModified.ErrorType = ErrorType.Both;
+					contactModified.ErrorType = ErrorType.NewToUpload;
 					contactModified.ExternalIdentifier = existingContact.ExternalIdentifier;
 
 				}
@@ -69,7 +69,7 @@ namespace Shared
 					EntityType = EntityTypes.Contact,
 					Identifier = contactModified.Identifier,
 					ExternalIdentifier = contactModified.ExternalIdentifier,
-					DeltaType = EntityMobileDelta.DeltaTypes.Update
+					DeltaType = EntityMobileDelta.DeltaTypes.Updated
 				};
 				EntityMobileDelta.ProcessEntityMobileDelta(delta);
 
@@ -88,7 +88,7 @@ namespace Shared
 					List<TangoRelation> relations = TangoRelation.GetRelationsWithRight(contactModified.Identifier, contactModified.ExternalIdentifier, EntityTypes.Contact, EntityTypes.Contact);
 					relations.ForEach(item =>
 					{
-						item.RelationStatus = TangoRelation.StatusTypes.Update;
+						item.RelationStatus = TangoRelation.StatusTypes.Updated;
 					});
 					TangoRelation.UpsertRelation(relations);
 				}
@@ -116,7 +116,7 @@ namespace Shared
 
 				// Deletion is refused while any relation has this contact on its left; the page
 				// gets an empty identifier and false.
-				if (TangoRelation.GetRelationsWithLeft(contact.Identifier, contact.ExternalIdentifier, EntityTypes.Contact, EntityTypes.None).Count > 0)
+				if (TangoRelation.GetRelationsWithLeft(contact.Identifier, contact.ExternalIdentifier, EntityTypes.Contact, EntityTypes.UnKnown).Count > 0)
 				{
 					HideSpinner("");
 					IonicRelated.IonicCallback.DeleteContact("", false, false);
@@ -128,7 +128,7 @@ namespace Shared
 					EntityType = EntityTypes.Contact,
 					Identifier = contact.Identifier,
 					ExternalIdentifier = contact.ExternalIdentifier,
-					DeltaType = EntityMobileDelta.DeltaTypes.Delete
+					DeltaType = EntityMobileDelta.DeltaTypes.Deleted
 				};
 				EntityMobileDelta.ProcessEntityMobileDelta(delta);
 

@@ -41,7 +41,7 @@ namespace Shared {
                         if (relation.RelationStatus == TangoRelation.StatusTypes.Added) {
                             TangoRelation.DeleteRelationWithIdentifier(relation.Identifier);
                         } else {
-                            relation.RelationStatus = TangoRelation.StatusTypes.ToBeDeleted;
+                            relation.RelationStatus = TangoRelation.StatusTypes.Deleted;
                             TangoRelation.UpdateRelation(relation);
                         }
 

@@ -7,13 +7,8 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Linq;
-using VelneNia.ViewModels.Widgets.Communication;
 using VelneNia.DataAccessLayer;
-using VelneNia.Views;
 using VelneNia;
-using VelneNia.ViewModels.Widgets.Glyphs;
-using VelneNia.ViewModels.Widgets.FileCabinet;
-using VelneNia.DataWork;
 
 namespace Shared
 {
@@ -227,7 +222,7 @@ namespace Shared
                 // marks it as not yet sent, so it has to be set before InsertCalendar stores the
                 // row.
                 blRecord.HasError = true;
-                blRecord.ErrorType = ErrorType.AddedLocally;
+                blRecord.ErrorType = ErrorType.NewToUpload;
 
                 Calendar.InsertCalendar(blRecord);
 
@@ -240,12 +235,12 @@ namespace Shared
                     {
                         case EntityTypes.Calendar:
                             Calendar foundCalendar = Calendar.GetCalendarWithIdentifier(notifyJid);
-                            TangoRelation.UpsertRelation(EntityTypes.Calendar, foundCalendar, EntityTypes.Calendar, blRecord, "", TangoRelation.StatusTypes.New);
+                            TangoRelation.UpsertRelation(EntityTypes.Calendar, foundCalendar, EntityTypes.Calendar, blRecord, "", TangoRelation.StatusTypes.Added);
                             break;
 
                         case EntityTypes.ToDos:
                             ToDos foundToDo = ToDos.GetToDosWithIdentifier(notifyJid);
-                            TangoRelation.UpsertRelation(EntityTypes.ToDos, foundToDo, EntityTypes.Calendar, blRecord, "", TangoRelation.StatusTypes.New);
+                            TangoRelation.UpsertRelation(EntityTypes.ToDos, foundToDo, EntityTypes.Calendar, blRecord, "", TangoRelation.StatusTypes.Added);
 
                             break;
                     }
@@ -256,7 +251,7 @@ namespace Shared
                 {
                     for (int i = 0; i < blRecord.Contacts.Count; i++)
                     {
-                        TangoRelation.UpsertRelation(EntityTypes.Contact, blRecord.Contacts[i], EntityTypes.Calendar, blRecord, "", TangoRelation.StatusTypes.New);
+                        TangoRelation.UpsertRelation(EntityTypes.Contact, blRecord.Contacts[i], EntityTypes.Calendar, blRecord, "", TangoRelation.StatusTypes.Added);
                     }
                 }
 
@@ -264,7 +259,7 @@ namespace Shared
                 {
                     for (int i = 0; i < blRecord.Matters.Count; i++)
                     {
-                        TangoRelation.UpsertRelation(EntityTypes.Matter, blRecord.Matters[i], EntityTypes.Calendar, blRecord, "", TangoRelation.StatusTypes.New);
+                        TangoRelation.UpsertRelation(EntityTypes.Matter, blRecord.Matters[i], EntityTypes.Calendar, blRecord, "", TangoRelation.StatusTypes.Added);
                     }
                 }
 
@@ -326,16 +321,16 @@ namespace Shared
                 // Edits get the same pending flag as adds. A record with no external identifier
                 // has never been sent, so it stays AddedLocally rather than ModifiedLocally.
                 blRecord.HasError = true;
-                blRecord.ErrorType = ErrorType.ModifiedLocally;
+                blRecord.ErrorType = ErrorType.NotSynced;
 
                 if (blRecord.ExternalIdentifier == null)
                 {
-                    blRecord.ErrorType = ErrorType.AddedLocally;
+                    blRecord.ErrorType = ErrorType.NewToUpload;
                 }
 
                 Calendar.UpdateCalendar(blRecord);
 
-                EntityMobileDelta.ProcessEntityMobileDelta(new EntityMobileDelta() { EntityType = EntityTypes.Calendar, Identifier = blRecord.Identifier, DeltaType = EntityMobileDelta.DeltaTypes.Modified });
+                EntityMobileDelta.ProcessEntityMobileDelta(new EntityMobileDelta() { EntityType = EntityTypes.Calendar, Identifier = blRecord.Identifier, DeltaType = EntityMobileDelta.DeltaTypes.Updated });
 
                 //Delete an existing relations
                 TangoRelation.DeleteRelationWithRightIdentifier(blRecord.Identifier, EntityTypes.Contact, EntityTypes.Calendar);
@@ -345,7 +340,7 @@ namespace Shared
                 {
                     for (int i = 0; i < blRecord.Contacts.Count; i++)
                     {
-                        TangoRelation.UpsertRelation(EntityTypes.Contact, blRecord.Contacts[i], EntityTypes.Calendar, blRecord, "", TangoRelation.StatusTypes.Modified);
+                        TangoRelation.UpsertRelation(EntityTypes.Contact, blRecord.Contacts[i], EntityTypes.Calendar, blRecord, "", TangoRelation.StatusTypes.Updated);
                     }
                 }
                 //Delete an existing relations
@@ -356,7 +351,7 @@ namespace Shared
                 {
                     for (int i = 0; i < blRecord.Matters.Count; i++)
                     {
-                        TangoRelation.UpsertRelation(EntityTypes.Matter, blRecord.Matters[i], EntityTypes.Calendar, blRecord, "", TangoRelation.StatusTypes.Modified);
+                        TangoRelation.UpsertRelation(EntityTypes.Matter, blRecord.Matters[i], EntityTypes.Calendar, blRecord, "", TangoRelation.StatusTypes.Updated);
                     }
                 }
                 // On success the spinner is hidden before the reload. On failure the catch block
@@ -437,7 +432,7 @@ namespace Shared
                 // here, and only a failure sends a callback.
                 searchText = searchText.ToLower();
 
-                await Calendar.SearchCalendar(searchText, ActivityCompletionTypes.All, false, false);
+                await Calendar.SearchCalendar(searchText, ActivityCompletionTypes.all, false, false);
             }
             catch (Exception ex)
             {

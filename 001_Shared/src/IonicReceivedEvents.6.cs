@@ -365,8 +365,8 @@ namespace Shared
                         }
                         break;
                     case EntityTypes.Note: // 3
-                    case EntityTypes.Adjustment: // 4
-                    case EntityTypes.Payment: // 10
+                    case EntityTypes.Call: // 4
+                    case EntityTypes.ToDos: // 10
                         switch ((EntityTypes) rightArgument)
                         {
                             case EntityTypes.Calendar: // 1
@@ -409,15 +409,15 @@ namespace Shared
                                 break;
                         }
                         break;
-                    case EntityTypes.UserGroup: // 13
+                    case EntityTypes.Users: // 13
                         switch ((EntityTypes)rightArgument)
                         {
-                            case EntityTypes.UserGroup: // 13
+                            case EntityTypes.Users: // 13
                                 {
                                     var relations = TangoRelation.GetRelationsWithLeftIdentifier(
                                         leftIdentifier,
                                         (EntityTypes)leftArgument,
-                                        EntityTypes.UserGroup);
+                                        EntityTypes.Users);
 
                                     // User-group relations are returned as they are. No records
                                     // are resolved and no grouping is applied on this side.
@@ -524,17 +524,17 @@ namespace Shared
                                 break;
                         }
                         break;
-                    case EntityTypes.UserGroup: // 13
+                    case EntityTypes.Users: // 13
                         switch ((EntityTypes)rightArgument)
                         {
-                            case EntityTypes.UserGroup: // 13
+                            case EntityTypes.Users: // 13
                                 {
                                     // The left type is passed as received, and only UserGroup
                                     // reaches here.
                                     var relations = TangoRelation.GetRelationsWithRightIdentifier(
                                         rightIdentifier,
                                         (EntityTypes)leftArgument,
-                                        EntityTypes.UserGroup);
+                                        EntityTypes.Users);
 
                                     // Keeps only the first relation per left identifier, so each
                                     // left-side user group appears once in the callback.

@@ -73,7 +73,7 @@ namespace Shared
                 // New cards are stored with HasError set, which marks them as not yet uploaded.
                 // GeneralError is used because a card created here has no ExternalIdentifier yet.
                 timeCard.HasError = true;
-                timeCard.ErrorType = ErrorType.GeneralError;
+                timeCard.ErrorType = ErrorType.NewToUpload;
 
                 TimeCard.InsertTimeCard(timeCard);
 
@@ -84,7 +84,7 @@ namespace Shared
                     {
                         EntityType = EntityTypes.TimeCard,
                         Identifier = timeCard.Identifier,
-                        DeltaType = EntityMobileDelta.DeltaTypes.Created
+                        DeltaType = EntityMobileDelta.DeltaTypes.Added
                     });
 
                 //Guardando las relaciones
@@ -92,7 +92,7 @@ namespace Shared
                 {
                     for (int i = 0; i < timeCard.Contacts.Count; i++)
                     {
-                        TangoRelation.UpsertRelation(EntityTypes.Contact, timeCard.Contacts[i], EntityTypes.TimeCard, timeCard, "", TangoRelation.StatusTypes.Create);
+                        TangoRelation.UpsertRelation(EntityTypes.Contact, timeCard.Contacts[i], EntityTypes.TimeCard, timeCard, "", TangoRelation.StatusTypes.Added);
                     }
                 }
 
@@ -100,7 +100,7 @@ namespace Shared
                 {
                     for (int i = 0; i < timeCard.Matters.Count; i++)
                     {
-                        TangoRelation.UpsertRelation(EntityTypes.Matter, timeCard.Matters[i], EntityTypes.TimeCard, timeCard, "", TangoRelation.StatusTypes.Create);
+                        TangoRelation.UpsertRelation(EntityTypes.Matter, timeCard.Matters[i], EntityTypes.TimeCard, timeCard, "", TangoRelation.StatusTypes.Added);
                     }
                 }
 
@@ -118,22 +118,22 @@ namespace Shared
                     {
                         case EntityTypes.Call:
                             Call call = Call.GetCallWithIdentifier(relationIdentifier);
-                            TangoRelation.UpsertRelation(EntityTypes.Call, call, EntityTypes.TimeCard, timeCard, "", TangoRelation.StatusTypes.Create);
+                            TangoRelation.UpsertRelation(EntityTypes.Call, call, EntityTypes.TimeCard, timeCard, "", TangoRelation.StatusTypes.Added);
                             // Once billed by a time card, the call is flagged for upload.
                             // EntityNonUploaded applies when it already has a server id.
                             // GeneralError applies when it has never been uploaded, the same rule
                             // used for time cards in EditTimeCard.
                             call.IsBilled = true;
                             call.HasError = true;
-                            call.ErrorType = ErrorType.EntityNonUploaded;
+                            call.ErrorType = ErrorType.NotSynced;
                             if (call.ExternalIdentifier == null)
                             {
-                                call.ErrorType = ErrorType.GeneralError;
+                                call.ErrorType = ErrorType.NewToUpload;
                             }
                             Call.UpdateCall(call);
 
                             // Process Mobile Delta
-                            EntityMobileDelta.ProcessEntityMobileDelta(EntityTypes.Call, call.Identifier, EntityMobileDelta.DeltaTypes.Edited);
+                            EntityMobileDelta.ProcessEntityMobileDelta(EntityTypes.Call, call.Identifier, EntityMobileDelta.DeltaTypes.Updated);
                             CallDeltaDto callDelta = new CallDeltaDto();
                             callDelta.UpdatedCalls.Add(call);
                             // The screens receive the changed call so the billed state shows
@@ -143,18 +143,18 @@ namespace Shared
                             break;
                         case EntityTypes.Calendar:
                             Calendar calendar = Calendar.GetCalendarWithIdentifier(relationIdentifier);
-                            TangoRelation.UpsertRelation(EntityTypes.Calendar, calendar, EntityTypes.TimeCard, timeCard, "", TangoRelation.StatusTypes.Create);
+                            TangoRelation.UpsertRelation(EntityTypes.Calendar, calendar, EntityTypes.TimeCard, timeCard, "", TangoRelation.StatusTypes.Added);
                             calendar.IsBilled = true;
                             calendar.HasError = true;
-                            calendar.ErrorType = ErrorType.EntityNonUploaded;
+                            calendar.ErrorType = ErrorType.NotSynced;
                             if (calendar.ExternalIdentifier == null)
                             {
-                                calendar.ErrorType = ErrorType.GeneralError;
+                                calendar.ErrorType = ErrorType.NewToUpload;
                             }
                             Calendar.UpdateCalendar(calendar);
 
                             // Process Mobile Delta
-                            EntityMobileDelta.ProcessEntityMobileDelta(EntityTypes.Calendar, calendar.Identifier, EntityMobileDelta.DeltaTypes.Edited);
+                            EntityMobileDelta.ProcessEntityMobileDelta(EntityTypes.Calendar, calendar.Identifier, EntityMobileDelta.DeltaTypes.Updated);
                             CalendarDeltaDto calendarDelta = new CalendarDeltaDto();
                             calendarDelta.UpdatedCalendars.Add(calendar);
                             IonicBroadcast.CalendarsDelta(calendarDelta);
@@ -162,37 +162,37 @@ namespace Shared
                             break;
                         case EntityTypes.ToDos:
                             ToDos toDos = ToDos.GetToDosWithIdentifier(relationIdentifier);
-                            TangoRelation.UpsertRelation(EntityTypes.ToDos, toDos, EntityTypes.TimeCard, timeCard, "", TangoRelation.StatusTypes.Create);
+                            TangoRelation.UpsertRelation(EntityTypes.ToDos, toDos, EntityTypes.TimeCard, timeCard, "", TangoRelation.StatusTypes.Added);
                             toDos.IsBilled = true;
                             toDos.HasError = true;
-                            toDos.ErrorType = ErrorType.EntityNonUploaded;
+                            toDos.ErrorType = ErrorType.NotSynced;
                             if (toDos.ExternalIdentifier == null)
                             {
-                                toDos.ErrorType = ErrorType.GeneralError;
+                                toDos.ErrorType = ErrorType.NewToUpload;
                             }
                             ToDos.UpdateToDos(toDos);
 
                             // Process Mobile Delta
-                            EntityMobileDelta.ProcessEntityMobileDelta(EntityTypes.ToDos, toDos.Identifier, EntityMobileDelta.DeltaTypes.Edited);
+                            EntityMobileDelta.ProcessEntityMobileDelta(EntityTypes.ToDos, toDos.Identifier, EntityMobileDelta.DeltaTypes.Updated);
                             ToDosDeltaDto toDosDelta = new ToDosDeltaDto();
                             toDosDelta.UpdatedToDos.Add(toDos);
                             IonicBroadcast.ToDosDelta(toDosDelta);
 
                             break;
-                        case EntityTypes.Notes:
+                        case EntityTypes.Note:
                             Note note = Note.GetNoteWithIdentifier(relationIdentifier);
-                            TangoRelation.UpsertRelation(EntityTypes.Notes, note, EntityTypes.TimeCard, timeCard, "", TangoRelation.StatusTypes.Create);
+                            TangoRelation.UpsertRelation(EntityTypes.Note, note, EntityTypes.TimeCard, timeCard, "", TangoRelation.StatusTypes.Added);
                             note.IsBilled = true;
                             note.HasError = true;
-                            note.ErrorType = ErrorType.EntityNonUploaded;
+                            note.ErrorType = ErrorType.NotSynced;
                             if (note.ExternalIdentifier == null)
                             {
-                                note.ErrorType = ErrorType.GeneralError;
+                                note.ErrorType = ErrorType.NewToUpload;
                             }
                             Note.UpdateNote(note);
 
                             // Process Mobile Delta
-                            EntityMobileDelta.ProcessEntityMobileDelta(EntityTypes.Notes, note.Identifier, EntityMobileDelta.DeltaTypes.Edited);
+                            EntityMobileDelta.ProcessEntityMobileDelta(EntityTypes.Note, note.Identifier, EntityMobileDelta.DeltaTypes.Updated);
                             NoteDeltaDto noteDelta = new NoteDeltaDto();
                             noteDelta.UpdatedNotes.Add(note);
                             IonicBroadcast.NotesDelta(noteDelta);
@@ -286,12 +286,12 @@ namespace Shared
                     timeCard.Employee = Employee.GetEmployeeWithLoginUser(sessionParameter.ParameterValue);
 
                 timeCard.HasError = true;
-                timeCard.ErrorType = ErrorType.EntityNonUploaded;
+                timeCard.ErrorType = ErrorType.NotSynced;
                 // Matches the delta type below: without a server id, the card still has to be
                 // created remotely, so it carries GeneralError instead of EntityNonUploaded.
                 if (string.IsNullOrEmpty(timeCard.ExternalIdentifier))
                 {
-                    timeCard.ErrorType = ErrorType.GeneralError;
+                    timeCard.ErrorType = ErrorType.NewToUpload;
                 }
                 TimeCard.UpdateTimeCard(timeCard);
 
@@ -301,7 +301,7 @@ namespace Shared
                     EntityType = EntityTypes.TimeCard,
                     Identifier = timeCard.Identifier,
                     ExternalIdentifier = timeCard.ExternalIdentifier,
-                    DeltaType = string.IsNullOrEmpty(timeCard.ExternalIdentifier) ? EntityMobileDelta.DeltaTypes.Created : EntityMobileDelta.DeltaTypes.Edited
+                    DeltaType = string.IsNullOrEmpty(timeCard.ExternalIdentifier) ? EntityMobileDelta.DeltaTypes.Added : EntityMobileDelta.DeltaTypes.Updated
                 });
 
                 //Guardando cambios en las relaciones
@@ -312,7 +312,7 @@ namespace Shared
                 {
                     for (int i = 0; i < timeCard.Contacts.Count; i++)
                     {
-                        TangoRelation.UpsertRelation(EntityTypes.Contact, timeCard.Contacts[i], EntityTypes.TimeCard, timeCard, "", TangoRelation.StatusTypes.Edit);
+                        TangoRelation.UpsertRelation(EntityTypes.Contact, timeCard.Contacts[i], EntityTypes.TimeCard, timeCard, "", TangoRelation.StatusTypes.Updated);
                     }
                 }
 
@@ -321,7 +321,7 @@ namespace Shared
                 {
                     for (int i = 0; i < timeCard.Matters.Count; i++)
                     {
-                        TangoRelation.UpsertRelation(EntityTypes.Matter, timeCard.Matters[i], EntityTypes.TimeCard, timeCard, "", TangoRelation.StatusTypes.Edit);
+                        TangoRelation.UpsertRelation(EntityTypes.Matter, timeCard.Matters[i], EntityTypes.TimeCard, timeCard, "", TangoRelation.StatusTypes.Updated);
                     }
                 }
 
@@ -331,7 +331,7 @@ namespace Shared
                     // Only an unchanged link (None) is raised to Edit. A link still pending as
                     // Create keeps that status, so it is still created remotely.
                     if (relation.RelationStatus == TangoRelation.StatusTypes.None)
-                        relation.RelationStatus = TangoRelation.StatusTypes.Edit;
+                        relation.RelationStatus = TangoRelation.StatusTypes.Updated;
                     TangoRelation.UpsertRelation(relation);
                 }
 

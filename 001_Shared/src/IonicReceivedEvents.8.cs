@@ -59,10 +59,10 @@ namespace Shared
                         }
                     }
                 }
-                // Every new note is flagged with HasError and ErrorType.Add when it is stored.
+                // Every new note is flagged with HasError and ErrorType.NewToUpload when it is stored.
                 // This flag is set before the insert so the stored row carries it from the start.
                 note.HasError = true;
-                note.ErrorType = ErrorType.Add;
+                note.ErrorType = ErrorType.NewToUpload;
                 // The note row must exist before the delta and the relations that point to it are
                 // written.
                 Note.InsertNote(note);
@@ -70,7 +70,7 @@ namespace Shared
                 {
                     EntityType = EntityTypes.Note,
                     Identifier = note.Identifier,
-                    DeltaType = EntityMobileDelta.DeltaTypes.Add
+                    DeltaType = EntityMobileDelta.DeltaTypes.Added
                 };
 
                 // The add is queued for syncing before the links are written. A failure while
@@ -152,12 +152,12 @@ namespace Shared
                     }
                 }
                 note.HasError = true;
-                note.ErrorType = ErrorType.Edit;
+                note.ErrorType = ErrorType.NotSynced;
                 // A note with no external identifier is recorded as an add rather than an edit,
                 // even though this is the edit path.
                 if (note.ExternalIdentifier == null)
                 {
-                    note.ErrorType = ErrorType.Add;
+                    note.ErrorType = ErrorType.NewToUpload;
                 }
                 Note.UpdateNote(note);
 
@@ -165,7 +165,7 @@ namespace Shared
                 {
                     EntityType = EntityTypes.Note,
                     Identifier = note.Identifier,
-                    DeltaType = EntityMobileDelta.DeltaTypes.Edit
+                    DeltaType = EntityMobileDelta.DeltaTypes.Updated
                 };
 
                 // The delta is always queued as an Edit, whatever ErrorType was chosen above.
@@ -182,7 +182,7 @@ namespace Shared
                     {
                         // Links written on edit carry the Edit status, unlike the default used
                         // when adding.
-                        TangoRelation.UpsertRelation(EntityTypes.Contact, note.Contacts[i], EntityTypes.Note, note, "", TangoRelation.StatusTypes.Edit);
+                        TangoRelation.UpsertRelation(EntityTypes.Contact, note.Contacts[i], EntityTypes.Note, note, "", TangoRelation.StatusTypes.Updated);
                     }
                 }
 
@@ -194,7 +194,7 @@ namespace Shared
                 {
                     for (int i = 0; i < note.Matters.Count; i++)
                     {
-                        TangoRelation.UpsertRelation(EntityTypes.Matter, note.Matters[i], EntityTypes.Note, note, "", TangoRelation.StatusTypes.Edit);
+                        TangoRelation.UpsertRelation(EntityTypes.Matter, note.Matters[i], EntityTypes.Note, note, "", TangoRelation.StatusTypes.Updated);
                     }
                 }
                 HideSpinner("");
@@ -228,7 +228,7 @@ namespace Shared
                 {
                     EntityType = EntityTypes.Note,
                     Identifier = note.Identifier,
-                    DeltaType = EntityMobileDelta.DeltaTypes.Delete
+                    DeltaType = EntityMobileDelta.DeltaTypes.Deleted
                 };
 
                 EntityMobileDelta.ProcessEntityMobileDelta(mobileDelta);
@@ -258,7 +258,7 @@ namespace Shared
                 value = value.ToLower();
 
                 // All completion types are searched, whatever the page is showing.
-                await Note.SearchNote(value,ActivityCompletionTypes.All);
+                await Note.SearchNote(value,ActivityCompletionTypes.all);
             }
             catch (Exception err)
             {
@@ -343,16 +343,16 @@ namespace Shared
                         }
                     }
                 }
-                // New to-dos are stored flagged with ErrorType.Add, matching the note flow.
+                // New to-dos are stored flagged with ErrorType.NewToUpload, matching the note flow.
                 toDo.HasError = true;
-                toDo.ErrorType = ErrorType.Add;
+                toDo.ErrorType = ErrorType.NewToUpload;
                 ToDos.InsertToDos(toDo);
 
                 var mobileDelta = new EntityMobileDelta
                 {
-                    EntityType = EntityTypes.ToDo,
+                    EntityType = EntityTypes.ToDos,
                     Identifier = toDo.Identifier,
-                    DeltaType = EntityMobileDelta.DeltaTypes.Add
+                    DeltaType = EntityMobileDelta.DeltaTypes.Added
                 };
 
                 // The add is queued before the links are written. A linking failure leaves the
@@ -363,14 +363,14 @@ namespace Shared
                 {
                     for (int i = 0; i < toDo.Contacts.Count; i++)
                     {
-                        TangoRelation.UpsertRelation(EntityTypes.Contact, toDo.Contacts[i], EntityTypes.ToDo, toDo);
+                        TangoRelation.UpsertRelation(EntityTypes.Contact, toDo.Contacts[i], EntityTypes.ToDos, toDo);
                     }
                 }
                 if (toDo.Matters.Count > 0)
                 {
                     for (int i = 0; i < toDo.Matters.Count; i++)
                     {
-                        TangoRelation.UpsertRelation(EntityTypes.Matter, toDo.Matters[i], EntityTypes.ToDo, toDo);
+                        TangoRelation.UpsertRelation(EntityTypes.Matter, toDo.Matters[i], EntityTypes.ToDos, toDo);
                     }
                 }
 
@@ -429,43 +429,43 @@ namespace Shared
                     }
                 }
                 toDo.HasError = true;
-                toDo.ErrorType = ErrorType.Edit;
+                toDo.ErrorType = ErrorType.NotSynced;
                 // A to-do with no external identifier is recorded as an add, while the queued
                 // delta below stays an Edit.
                 if (toDo.ExternalIdentifier == null)
                 {
-                    toDo.ErrorType = ErrorType.Add;
+                    toDo.ErrorType = ErrorType.NewToUpload;
                 }
                 ToDos.UpdateToDos(toDo);
                 var mobileDelta = new EntityMobileDelta
                 {
-                    EntityType = EntityTypes.ToDo,
+                    EntityType = EntityTypes.ToDos,
                     Identifier = toDo.Identifier,
-                    DeltaType = EntityMobileDelta.DeltaTypes.Edit
+                    DeltaType = EntityMobileDelta.DeltaTypes.Updated
                 };
 
                 EntityMobileDelta.ProcessEntityMobileDelta(mobileDelta);
 
                 // Existing contact links are cleared and rebuilt from the sent list, so removed
                 // links disappear and an empty list leaves none.
-                TangoRelation.DeleteRelationWithRightIdentifier(toDo.Identifier, EntityTypes.Contact, EntityTypes.ToDo);
+                TangoRelation.DeleteRelationWithRightIdentifier(toDo.Identifier, EntityTypes.Contact, EntityTypes.ToDos);
 
                 if (toDo.Contacts.Count > 0)
                 {
                     for (int i = 0; i < toDo.Contacts.Count; i++)
                     {
-                        TangoRelation.UpsertRelation(EntityTypes.Contact, toDo.Contacts[i], EntityTypes.ToDo, toDo, "", TangoRelation.StatusTypes.Edit);
+                        TangoRelation.UpsertRelation(EntityTypes.Contact, toDo.Contacts[i], EntityTypes.ToDos, toDo, "", TangoRelation.StatusTypes.Updated);
                     }
                 }
 
                 // Matter links are cleared and rebuilt the same way.
-                TangoRelation.DeleteRelationWithRightIdentifier(toDo.Identifier, EntityTypes.Matter, EntityTypes.ToDo);
+                TangoRelation.DeleteRelationWithRightIdentifier(toDo.Identifier, EntityTypes.Matter, EntityTypes.ToDos);
 
                 if (toDo.Matters.Count > 0)
                 {
                     for (int i = 0; i < toDo.Matters.Count; i++)
                     {
-                        TangoRelation.UpsertRelation(EntityTypes.Matter, toDo.Matters[i], EntityTypes.ToDo, toDo, "", TangoRelation.StatusTypes.Edit);
+                        TangoRelation.UpsertRelation(EntityTypes.Matter, toDo.Matters[i], EntityTypes.ToDos, toDo, "", TangoRelation.StatusTypes.Updated);
                     }
                 }
                 HideSpinner("");
@@ -495,9 +495,9 @@ namespace Shared
                 ToDos toDo = JsonConvert.DeserializeObject<ToDos>(value);
                 var mobileDelta = new EntityMobileDelta
                 {
-                    EntityType = EntityTypes.ToDo,
+                    EntityType = EntityTypes.ToDos,
                     Identifier = toDo.Identifier,
-                    DeltaType = EntityMobileDelta.DeltaTypes.Delete
+                    DeltaType = EntityMobileDelta.DeltaTypes.Deleted
                 };
 
                 EntityMobileDelta.ProcessEntityMobileDelta(mobileDelta);
@@ -526,7 +526,7 @@ namespace Shared
                 // method.
                 value = value.ToLower();
 
-                await ToDos.SearchToDos(value, ActivityCompletionTypes.All);
+                await ToDos.SearchToDos(value, ActivityCompletionTypes.all);
             }
             catch (Exception err)
             {

@@ -64,25 +64,25 @@ namespace Shared
                 // synchronisation clears the flag; the flag is set before the insert so it is
                 // stored with the row.
                 CallData.HasError = true;
-                CallData.ErrorType = ErrorType.ADD;
+                CallData.ErrorType = ErrorType.NewToUpload;
 
                 Call.InsertCall(CallData);
 
                 // The delta is queued after the insert, so a failed insert queues nothing; a
                 // failure here leaves the row stored without a queued change.
-                EntityMobileDelta.ProcessEntityMobileDelta(new EntityMobileDelta() { EntityType = EntityTypes.CALL, Identifier = CallData.Identifier, DeltaType = EntityMobileDelta.DeltaTypes.ADD });
+                EntityMobileDelta.ProcessEntityMobileDelta(new EntityMobileDelta() { EntityType = EntityTypes.Call, Identifier = CallData.Identifier, DeltaType = EntityMobileDelta.DeltaTypes.Added });
                 if (CallData.Contacts.Count > 0)
                 {
                     for (int i = 0; i < CallData.Contacts.Count; i++)
                     {
-                        TangoRelation.UpsertRelation(EntityTypes.CONTACT, CallData.Contacts[i], EntityTypes.CALL, CallData, "", TangoRelation.StatusTypes.ADD, "");
+                        TangoRelation.UpsertRelation(EntityTypes.Contact, CallData.Contacts[i], EntityTypes.Call, CallData, "", TangoRelation.StatusTypes.Added, "");
                     }
                 }
                 if (CallData.Matters.Count > 0)
                 {
                     for (int i = 0; i < CallData.Matters.Count; i++)
                     {
-                        TangoRelation.UpsertRelation(EntityTypes.MATTER, CallData.Matters[i], EntityTypes.CALL, CallData, "", TangoRelation.StatusTypes.ADD, "");
+                        TangoRelation.UpsertRelation(EntityTypes.Matter, CallData.Matters[i], EntityTypes.Call, CallData, "", TangoRelation.StatusTypes.Added, "");
                     }
                 }
                 HideSpinner("");
@@ -139,36 +139,36 @@ namespace Shared
                     }
                 }
                 CallData.HasError = true;
-                CallData.ErrorType = ErrorType.EDIT;
+                CallData.ErrorType = ErrorType.NotSynced;
 
                 // A call without a server identifier has never reached the server, so its edit
                 // must still go up as an add.
                 if (CallData.ExternalIdentifier == null)
                 {
-                    CallData.ErrorType = ErrorType.ADD;
+                    CallData.ErrorType = ErrorType.NewToUpload;
                 }
                 Call.UpdateCall(CallData);
 
-                EntityMobileDelta.ProcessEntityMobileDelta(new EntityMobileDelta() { EntityType = EntityTypes.CALL, Identifier = CallData.Identifier, DeltaType = EntityMobileDelta.DeltaTypes.MODIFY });
+                EntityMobileDelta.ProcessEntityMobileDelta(new EntityMobileDelta() { EntityType = EntityTypes.Call, Identifier = CallData.Identifier, DeltaType = EntityMobileDelta.DeltaTypes.Updated });
                 // Existing contact links are removed before the current list is written, so
                 // contacts dropped on the page stop being linked; with an empty list the call ends
                 // with no contact links.
-                TangoRelation.DeleteRelationWithRightIdentifier(CallData.Identifier, EntityTypes.CONTACT, EntityTypes.CALL);
+                TangoRelation.DeleteRelationWithRightIdentifier(CallData.Identifier, EntityTypes.Contact, EntityTypes.Call);
                 if (CallData.Contacts.Count > 0)
                 {
                     for (int i = 0; i < CallData.Contacts.Count; i++)
                     {
-                        TangoRelation.UpsertRelation(EntityTypes.CONTACT, CallData.Contacts[i], EntityTypes.CALL, CallData, "", TangoRelation.StatusTypes.EDIT, "");
+                        TangoRelation.UpsertRelation(EntityTypes.Contact, CallData.Contacts[i], EntityTypes.Call, CallData, "", TangoRelation.StatusTypes.Updated, "");
                     }
                 }
                 // Matter links are replaced the same way, independently of the contact links
                 // above.
-                TangoRelation.DeleteRelationWithRightIdentifier(CallData.Identifier, EntityTypes.MATTER, EntityTypes.CALL);
+                TangoRelation.DeleteRelationWithRightIdentifier(CallData.Identifier, EntityTypes.Matter, EntityTypes.Call);
                 if (CallData.Matters.Count > 0)
                 {
                     for (int i = 0; i < CallData.Matters.Count; i++)
                     {
-                        TangoRelation.UpsertRelation(EntityTypes.MATTER, CallData.Matters[i], EntityTypes.CALL, CallData, "", TangoRelation.StatusTypes.EDIT, "");
+                        TangoRelation.UpsertRelation(EntityTypes.Matter, CallData.Matters[i], EntityTypes.Call, CallData, "", TangoRelation.StatusTypes.Updated, "");
                     }
                 }
 
@@ -195,7 +195,7 @@ namespace Shared
                 // Only the delete delta is queued; the call row and its relations are left in
                 // place. Activity listings hide such calls by checking for a pending delete delta.
                 var CallData = JsonConvert.DeserializeObject<VelneNia.DataAccessLayer.Call>(identifier);
-                EntityMobileDelta.ProcessEntityMobileDelta(new EntityMobileDelta() { EntityType = EntityTypes.CALL, Identifier = CallData.Identifier, DeltaType = EntityMobileDelta.DeltaTypes.DELETE });
+                EntityMobileDelta.ProcessEntityMobileDelta(new EntityMobileDelta() { EntityType = EntityTypes.Call, Identifier = CallData.Identifier, DeltaType = EntityMobileDelta.DeltaTypes.Deleted });
                 HideSpinner("");
 
                 IonicCallback.DeleteCall(true, CallData.Identifier);
@@ -221,7 +221,7 @@ namespace Shared
 
                 // The result is not used here, and no success callback or spinner hide follows;
                 // the page is answered only on failure.
-                await Call.SearchCall(searchText, ActivityCompletionTypes.ALL, false);
+                await Call.SearchCall(searchText, ActivityCompletionTypes.all, false);
             }
             catch (Exception e)
             {
@@ -283,31 +283,31 @@ namespace Shared
 
                 // Each area is searched when chosen alone or when ALL is chosen; areas not
                 // searched leave their list unset on the result.
-                if (searchArea == EntityTypes.CALENDAR || searchArea == EntityTypes.ALL)
+                if (searchArea == EntityTypes.Calendar || searchArea == EntityTypes.All)
                 {
                     var response = await Calendar.SearchCalendar(searchString.ToLower(), completionType, true, true);
                     activities.calendars = response;
                 }
 
-                if (searchArea == EntityTypes.CALL || searchArea == EntityTypes.ALL)
+                if (searchArea == EntityTypes.Call || searchArea == EntityTypes.All)
                 {
                     var response = await Call.SearchCall(searchString.ToLower(), completionType, true);
                     activities.calls = response;
                 }
 
-                if (searchArea == EntityTypes.NOTE || searchArea == EntityTypes.ALL)
+                if (searchArea == EntityTypes.Note || searchArea == EntityTypes.All)
                 {
                     var response = await Note.SearchNote(searchString.ToLower(), completionType, true);
                     activities.notes = response;
                 }
 
-                if (searchArea == EntityTypes.TODO || searchArea == EntityTypes.ALL)
+                if (searchArea == EntityTypes.ToDos || searchArea == EntityTypes.All)
                 {
                     var response = await ToDos.SearchToDos(searchString.ToLower(), completionType, true);
                     activities.todos = response;
                 }
 
-                if (searchArea == EntityTypes.DOCUMENT || searchArea == EntityTypes.ALL)
+                if (searchArea == EntityTypes.Document || searchArea == EntityTypes.All)
                 {
                     // Documents produce no results; the list is created and discarded.
                     var response = new System.Collections.Generic.List<Task>();
@@ -359,7 +359,7 @@ namespace Shared
 
                 if (isCalendarEnabled)
                 {
-                    var relations = TangoRelation.GetRelationsWithLeft(identifier, externalIdentifier, EntityTypes.CONTACT, EntityTypes.CALENDAR);
+                    var relations = TangoRelation.GetRelationsWithLeft(identifier, externalIdentifier, EntityTypes.Contact, EntityTypes.Calendar);
                     if (relations.Count > 0)
                     {
                         foreach (TangoRelation relation in relations)
@@ -370,7 +370,7 @@ namespace Shared
                             // Only items flagged for the activity list and without a pending
                             // delete delta are shown. The delete delta list is fetched again for
                             // every relation.
-                            if (cal != null && cal.AddToActivity && !EntityMobileDelta.GetEntityMobileDelta(EntityTypes.CALENDAR, EntityMobileDelta.DeltaTypes.DELETE).Exists(item => item.Identifier == cal.Identifier))
+                            if (cal != null && cal.AddToActivity && !EntityMobileDelta.GetEntityMobileDelta(EntityTypes.Calendar, EntityMobileDelta.DeltaTypes.Deleted).Exists(item => item.Identifier == cal.Identifier))
                             {
                                 // The item's contacts are replaced by this one contact rather than
                                 // its full list of linked contacts.
@@ -383,14 +383,14 @@ namespace Shared
 
                 if (isCallEnabled)
                 {
-                    var relations = TangoRelation.GetRelationsWithLeft(identifier, externalIdentifier, EntityTypes.CONTACT, EntityTypes.CALL);
+                    var relations = TangoRelation.GetRelationsWithLeft(identifier, externalIdentifier, EntityTypes.Contact, EntityTypes.Call);
                     if (relations.Count > 0)
                     {
                         foreach (TangoRelation relation in relations)
                         {
                             Call call = null;
                             call = Call.GetCallDetails(relation.RightEntityIdentifier, relation.RightEntityExternalIdentifier, false);
-                            if (call != null && call.AddToActivity && !EntityMobileDelta.GetEntityMobileDelta(EntityTypes.CALL, EntityMobileDelta.DeltaTypes.DELETE).Exists(item => item.Identifier == call.Identifier))
+                            if (call != null && call.AddToActivity && !EntityMobileDelta.GetEntityMobileDelta(EntityTypes.Call, EntityMobileDelta.DeltaTypes.Deleted).Exists(item => item.Identifier == call.Identifier))
                             {
                                 call.Contacts = new System.Collections.Generic.List<Contact>() { contact };
                                 callsList.Add(call);
@@ -401,14 +401,14 @@ namespace Shared
 
                 if (isNoteEnabled)
                 {
-                    var relations = TangoRelation.GetRelationsWithLeft(identifier, externalIdentifier, EntityTypes.CONTACT, EntityTypes.NOTE);
+                    var relations = TangoRelation.GetRelationsWithLeft(identifier, externalIdentifier, EntityTypes.Contact, EntityTypes.Note);
                     if (relations.Count > 0)
                     {
                         foreach (TangoRelation relation in relations)
                         {
                             Note note = null;
                             note = Note.GetNoteDetails(relation.RightEntityIdentifier, relation.RightEntityExternalIdentifier, false);
-                            if (note != null && note.AddToActivity && !EntityMobileDelta.GetEntityMobileDelta(EntityTypes.NOTE, EntityMobileDelta.DeltaTypes.DELETE).Exists(item => item.Identifier == note.Identifier))
+                            if (note != null && note.AddToActivity && !EntityMobileDelta.GetEntityMobileDelta(EntityTypes.Note, EntityMobileDelta.DeltaTypes.Deleted).Exists(item => item.Identifier == note.Identifier))
                             {
                                 note.Contacts = new System.Collections.Generic.List<Contact>() { contact };
                                 notesList.Add(note);
@@ -419,14 +419,14 @@ namespace Shared
 
                 if (isToDoEnabled)
                 {
-                    var relations = TangoRelation.GetRelationsWithLeft(identifier, externalIdentifier, EntityTypes.CONTACT, EntityTypes.TODO);
+                    var relations = TangoRelation.GetRelationsWithLeft(identifier, externalIdentifier, EntityTypes.Contact, EntityTypes.ToDos);
                     if (relations.Count > 0)
                     {
                         foreach (TangoRelation relation in relations)
                         {
                             ToDos todo = null;
                             todo = ToDos.GetToDosDetails(relation.RightEntityIdentifier, relation.RightEntityExternalIdentifier, false);
-                            if (todo != null && todo.AddToActivity && !EntityMobileDelta.GetEntityMobileDelta(EntityTypes.TODO, EntityMobileDelta.DeltaTypes.DELETE).Exists(item => item.Identifier == todo.Identifier))
+                            if (todo != null && todo.AddToActivity && !EntityMobileDelta.GetEntityMobileDelta(EntityTypes.ToDos, EntityMobileDelta.DeltaTypes.Deleted).Exists(item => item.Identifier == todo.Identifier))
                             {
                                 todo.Contacts = new System.Collections.Generic.List<Contact>() { contact };
                                 todoList.Add(todo);

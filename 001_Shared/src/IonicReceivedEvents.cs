@@ -3,7 +3,6 @@ using Android.Shared.DependencyServices;
 using Android.Webkit;
 using VelneNia;
 using VelneNia.DataAccessLayer;
-using VelneNia.Extensions;
 using VelneNia.IonicRelated;
 using VelneNia.ViewModels;
 using Java.Interop;
@@ -18,7 +17,7 @@ namespace Shared
     /// callable by that exported name, and calls arrive on a WebView background thread, not the UI
     /// thread.
     /// </summary>
-    public class IonicReceivedEvents : Java.Lang.Object
+    public partial class IonicReceivedEvents : Java.Lang.Object
     {
         /// <summary>
         /// Held weakly so this bridge, registered with the WebView, does not keep the renderer

@@ -9,7 +9,6 @@ using Android.Util;
 using VelneNia.DataAccessLayer;
 using Xamarin.Forms;
 using Android.Content;
-using static VelneNia.IonicRelated.IonicWebViewModel;
 using VelneNia.ViewModels;
 using VelneNia.Resources;
 using Android.Support.V4.Content;

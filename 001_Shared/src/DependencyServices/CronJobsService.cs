@@ -16,7 +16,7 @@ namespace Shared.DependencyServices
 
             // Calendar.Instance starts at the current time in the device time zone; milliseconds
             // are left as they were.
-            Calendar calendar = Calendar.Instance;
+            Java.Util.Calendar calendar = Java.Util.Calendar.Instance;
             calendar.Set(CalendarField.Year, nextSchedule.Year);
             // Java calendar months run from 0, so .NET month 3 (March) becomes 2.
             calendar.Set(CalendarField.Month, nextSchedule.Month - 1);

@@ -87,7 +87,7 @@ namespace Shared.DependencyServices
 			bool success = false;
 			try
 			{
-				HttpWebRequest httpWebRequest = new HttpWebRequest(new Uri(serverUrl));
+				HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create(new Uri(serverUrl));
 				httpWebRequest.Method = "GET";
 				httpWebRequest.Accept = "text/plain";
 				httpWebRequest.UserAgent = "Fieldstone Mobile Client; Android; Xamarin.Forms;";
@@ -167,7 +167,7 @@ namespace Shared.DependencyServices
 			bool success = false;
 			try
 			{
-				HttpWebRequest httpWebRequest = new HttpWebRequest(new Uri(serverUrl));
+				HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create(new Uri(serverUrl));
 				httpWebRequest.Method = "GET";
 				httpWebRequest.Accept = "text/plain";
 				httpWebRequest.UserAgent = "Fieldstone Mobile Client; iOS; Xamarin.Forms;";
@@ -237,7 +237,7 @@ namespace Shared.DependencyServices
 			bool success = false;
 			try
 			{
-				HttpWebRequest httpWebRequest = new HttpWebRequest(new Uri(serverUrl));
+				HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create(new Uri(serverUrl));
 				httpWebRequest.Method = "POST";
 				httpWebRequest.Accept = "text/plain";
 				httpWebRequest.UserAgent = "Fieldstone Mobile Client; Android; Xamarin.Forms;";
@@ -410,7 +410,7 @@ namespace Shared.DependencyServices
 
 			try
 			{
-				HttpWebRequest httpWebRequest = new HttpWebRequest(new Uri(serverUrl));
+				HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create(new Uri(serverUrl));
 				httpWebRequest.Method = "POST";
 				httpWebRequest.Accept = "text/plain";
 				httpWebRequest.UserAgent = "Fieldstone Mobile Client; Android; Xamarin.Forms;";
@@ -488,7 +488,7 @@ namespace Shared.DependencyServices
 
 			try
 			{
-				HttpWebRequest httpWebRequest = new HttpWebRequest(new Uri(serverUrl));
+				HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create(new Uri(serverUrl));
 				httpWebRequest.Method = "POST";
 				httpWebRequest.Accept = "text/plain";
 				httpWebRequest.UserAgent = "Fieldstone Mobile Client; Android; Xamarin.Forms;";
@@ -563,7 +563,7 @@ namespace Shared.DependencyServices
 
 			try
 			{
-				HttpWebRequest httpWebRequest = new HttpWebRequest(new Uri(serverUrl + contactId));
+				HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create(new Uri(serverUrl + contactId));
 				httpWebRequest.Method = "PUT";
 				httpWebRequest.Accept = "text/plain";
 				httpWebRequest.UserAgent = "Fieldstone Mobile Client; Android; Xamarin.Forms;";
@@ -640,7 +640,7 @@ namespace Shared.DependencyServices
 
 			try
 			{
-				HttpWebRequest httpWebRequest = new HttpWebRequest(new Uri(serverUrl + contactId));
+				HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create(new Uri(serverUrl + contactId));
 				httpWebRequest.Method = "DELETE";
 				httpWebRequest.Accept = "text/plain";
 				httpWebRequest.UserAgent = "Fieldstone Mobile Client; Android; Xamarin.Forms;";
@@ -710,7 +710,7 @@ namespace Shared.DependencyServices
 
 			try
 			{
-				HttpWebRequest httpWebRequest = new HttpWebRequest(new Uri(serverUrl));
+				HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create(new Uri(serverUrl));
 				httpWebRequest.Method = "POST";
 				httpWebRequest.Accept = "text/plain";
 				httpWebRequest.UserAgent = "Fieldstone Mobile Client; Android; Xamarin.Forms;";
@@ -790,7 +790,7 @@ namespace Shared.DependencyServices
 
 			try
 			{
-				HttpWebRequest httpWebRequest = new HttpWebRequest(new Uri(serverUrl));
+				HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create(new Uri(serverUrl));
 				httpWebRequest.Method = "POST";
 				// ContentLength is not set here, so the body is sent without a preset length.
 				// There is no Accept header either.

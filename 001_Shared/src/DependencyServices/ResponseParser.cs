@@ -4,7 +4,7 @@ using Newtonsoft.Json.Linq;
 
 namespace Shared.DependencyServices
 {
-    public class ResponseParser : IResponseParser
+    public partial class ResponseParser : IResponseParser
     {
         /// <summary>
         /// Stays null until a reply is set, which is why every getter checks it first.
