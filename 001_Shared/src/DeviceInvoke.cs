@@ -1,6 +1,8 @@
 using VelneNia.DependencyInterfaces;
 using Xamarin.Forms;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Shared.DeviceInvoke))]
+
 namespace Shared
 {
     public class DeviceInvoke : IDeviceInvoke

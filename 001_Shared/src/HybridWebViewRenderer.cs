@@ -12,6 +12,8 @@ using Newtonsoft.Json;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ExportRenderer(typeof(VelneNia.HybridWebView), typeof(Shared.HybridWebViewRenderer))]
+
 namespace Shared
 {
     /// <summary>

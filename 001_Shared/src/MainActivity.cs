@@ -21,7 +21,7 @@ namespace Shared
     /// Handling size and orientation changes here keeps the activity and its web view alive on
     /// rotation instead of recreating them.
     /// </summary>
-    [Activity(ConfigurationChanges = ConfigChanges.ScreenSize | ConfigChanges.Orientation, ScreenOrientation = ScreenOrientation.FullUser, WindowSoftInputMode = SoftInput.AdjustResize | SoftInput.StateVisible)]
+    [Activity(MainLauncher = true, ConfigurationChanges = ConfigChanges.ScreenSize | ConfigChanges.Orientation, ScreenOrientation = ScreenOrientation.FullUser, WindowSoftInputMode = SoftInput.AdjustResize | SoftInput.StateVisible)]
     public class MainActivity : global::Xamarin.Forms.Platform.Android.FormsAppCompatActivity
     {
         public event EventHandler<EventArgs> OnEnteredForegroundHandler;

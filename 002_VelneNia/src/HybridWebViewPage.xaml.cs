@@ -64,6 +64,7 @@ namespace VelneNia
                 VerticalOptions = LayoutOptions.FillAndExpand
             };
 
+            hybridWebView.RegisterAction(message => Device.BeginInvokeOnMainThread(() => DisplayAlert("", message, "OK")));
             Content = hybridWebView;
         }
     }

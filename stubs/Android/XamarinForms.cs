@@ -139,9 +139,11 @@ namespace Xamarin.Forms.Platform.Android
 				Phone.ShowAlert(arguments.Title, arguments.Message, arguments.Cancel);
 				arguments.SetResult(false);
 			});
+			if (application.MainPage != null) application.MainPage.IsPlatformEnabled = true;
 			var view = (application.MainPage as ContentPage)?.Content;
 			if (view != null)
 			{
+				view.IsPlatformEnabled = true;
 				var rendererType = Registrar.Registered.GetHandlerType(view.GetType());
 				if (rendererType != null)
 				{

@@ -2,6 +2,8 @@ using VelneNia.DependencyInterfaces;
 using System;
 using Xamarin.Forms;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Shared.DependencyServices.ConsoleWriter))]
+
 namespace Shared.DependencyServices
 {
     /// <summary>

@@ -6,6 +6,8 @@ using VelneNia.DependencyInterfaces;
 using Java.Util;
 using Xamarin.Forms;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Shared.DependencyServices.CronJobsService))]
+
 namespace Shared.DependencyServices
 {
     public class CronJobsService : ICronJobsService

@@ -12,6 +12,8 @@ using Javax.Crypto;
 
 using System.IO;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Shared.DependencyServices.DataVaultUtility))]
+
 namespace Shared.DependencyServices
 {
     public class DataVaultUtility : IDataVaultUtility

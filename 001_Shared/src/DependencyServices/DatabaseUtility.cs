@@ -2,6 +2,8 @@ using VelneNia.DependencyInterfaces;
 using SQLite.Net;
 using SQLite.Net.Interop;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Shared.DependencyServices.DatabaseUtility))]
+
 namespace Shared.DependencyServices
 {
     public class DatabaseUtility :IDatabaseUtility

@@ -6,6 +6,8 @@ using VelneNia.IonicRelated;
 using VelneNia.Resources;
 using Xamarin.Forms;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Shared.DependencyServices.EMailServices))]
+
 namespace Shared.DependencyServices
 {
     public class EMailServices : IEMailServices

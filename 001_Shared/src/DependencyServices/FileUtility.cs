@@ -4,6 +4,8 @@ using VelneNia.DependencyInterfaces;
 using System.IO;
 using Android.Graphics;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Shared.DependencyServices.FileUtility))]
+
 namespace Shared.DependencyServices
 {
     public class FileUtility : IFileUtility

@@ -7,6 +7,8 @@ using System.Text;
 
 using VelneNia.DependencyInterfaces;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Shared.DependencyServices.HttpClientWrapper))]
+
 namespace Shared.DependencyServices
 {
 	/// <summary>

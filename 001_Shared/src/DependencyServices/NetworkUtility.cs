@@ -4,6 +4,8 @@ using VelneNia.DependencyInterfaces;
 using Android.App;
 using Android.Net;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Shared.DependencyServices.NetworkUtility))]
+
 namespace Shared.DependencyServices
 {
 	/// <summary>

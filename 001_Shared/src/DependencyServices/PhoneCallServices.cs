@@ -7,6 +7,8 @@ using Android.Support.V4.App;
 using VelneNia.DependencyInterfaces;
 using VelneNia.IonicRelated;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Shared.DependencyServices.PhoneCallServices))]
+
 namespace Shared.DependencyServices
 {
 	/// <summary>

@@ -2,6 +2,8 @@ using System;
 using VelneNia.DependencyInterfaces;
 using Newtonsoft.Json.Linq;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Shared.DependencyServices.ResponseParser))]
+
 namespace Shared.DependencyServices
 {
     public partial class ResponseParser : IResponseParser

@@ -4,6 +4,8 @@ using Android.Content;
 using Android.Net;
 using Xamarin.Forms;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Shared.DependencyServices.SMSServices))]
+
 namespace Shared.DependencyServices
 {
     /// <summary>

@@ -1,5 +1,7 @@
 using VelneNia.DependencyInterfaces;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Android.Shared.DependencyServices.DeviceInfo))]
+
 namespace Android.Shared.DependencyServices
 {
     /// <summary>
