@@ -24,9 +24,9 @@ namespace StandIn
 		readonly Thread _thread;
 		int _busy;
 
-		public Looper()
+		public Looper(string name)
 		{
-			_thread = new Thread(Loop) { IsBackground = true, Name = "main" };
+			_thread = new Thread(Loop) { IsBackground = true, Name = name };
 			_thread.Start();
 		}
 
@@ -37,7 +37,7 @@ namespace StandIn
 			foreach (var action in _queue.GetConsumingEnumerable())
 			{
 				try { action(); }
-				catch (Exception ex) { Phone.Print("main thread: uncaught " + ex); }
+				catch (Exception ex) { Phone.Print(_thread.Name + " thread: uncaught " + ex); }
 				finally { Interlocked.Decrement(ref _busy); }
 			}
 		}
@@ -86,7 +86,10 @@ namespace StandIn
 
 	public static class Phone
 	{
-		public static Looper MainThread { get; } = new Looper();
+		public static Looper MainThread { get; } = new Looper("main");
+
+		/// <summary>The thread the page's calls into the app run on, one after another.</summary>
+		public static Looper JavaBridge { get; } = new Looper("JavaBridge");
 
 		/// <summary>Where the device prints what it shows; null prints nothing.</summary>
 		public static Action<string> Output;
@@ -232,7 +235,7 @@ namespace StandIn
 
 		/// <summary>
 		/// The page calls jsBridge.method(json): the method exported under that name and arity
-		/// runs on a background thread, as on Android's JavaBridge thread.
+		/// runs on the JavaBridge thread, as on Android, after the calls made before it.
 		/// </summary>
 		public static Task<object> Call(string method, string json = null)
 		{
@@ -243,11 +246,13 @@ namespace StandIn
 			var target = bridge.GetType().GetMethods().FirstOrDefault(m => m.GetCustomAttribute<Android.Webkit.JavascriptInterfaceAttribute>() != null
 				&& m.GetCustomAttribute<Java.Interop.ExportAttribute>()?.Name == method && m.GetParameters().Length == arity);
 			if (target == null) throw new MissingMethodException("jsBridge has no method " + method + " taking " + arity + " argument(s)");
-			return Task.Run(() =>
+			var done = new TaskCompletionSource<object>();
+			JavaBridge.Post(() =>
 			{
-				try { return target.Invoke(bridge, arity == 0 ? new object[0] : new object[] { json }); }
-				catch (TargetInvocationException ex) { Print("bridge " + method + ": uncaught " + ex.InnerException); throw ex.InnerException; }
+				try { done.SetResult(target.Invoke(bridge, arity == 0 ? new object[0] : new object[] { json })); }
+				catch (TargetInvocationException ex) { Print("bridge " + method + ": uncaught " + ex.InnerException); done.SetException(ex.InnerException); }
 			});
+			return done.Task;
 		}
 
 		/// <summary>The back key, as the WebView sees it before the input method.</summary>

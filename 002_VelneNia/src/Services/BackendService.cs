@@ -304,7 +304,7 @@ namespace VelneNia.Services
                     // A body that is not JSON makes JObject.Parse throw, and login has no catch,
                     // so the exception reaches the caller.
                     dynamic jsonObject = JObject.Parse(response);
-                    if (!jsonObject.success)
+                    if (!(bool)jsonObject.success)
                     {
 						result = false;                       
 						dynamic jsonObjectResult = jsonObject.result;
@@ -374,7 +374,7 @@ namespace VelneNia.Services
                 {
 					Logger.LogInfoMessage("Backend service", string.Format("Server response for logout: {0}", response));
 					dynamic jsonObject = JObject.Parse(response);
-					if (!jsonObject.success)
+					if (!(bool)jsonObject.success)
                     {
 						result = false;
 						dynamic jsonObjectResult = jsonObject.result;

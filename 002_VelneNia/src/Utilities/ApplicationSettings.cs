@@ -45,10 +45,10 @@ namespace VelneNia.Utilities
         #region BackendService
 
         /// <summary>
-        /// Backend service HTTPS client base URL.
+        /// Backend service HTTPS client base URL; the VELNENIA_BACKEND_URL setting overrides it.
         /// </summary>
         public static string BackendServiceHttpClientBaseUrl
-            => "https://backend.example";
+            => Environment.GetEnvironmentVariable("VELNENIA_BACKEND_URL") ?? "https://backend.example";
         /// <summary>
         /// Backend service HTTPS client API version.
         /// </summary>
