@@ -35,7 +35,7 @@ namespace Backend
 		public readonly List<Record> Relations = new List<Record>();
 	}
 
-	class Server
+	public class Server
 	{
 		static readonly JsonSerializerSettings Settings = new JsonSerializerSettings { DateParseHandling = DateParseHandling.None };
 		readonly object _lock = new object();
@@ -308,18 +308,39 @@ namespace Backend
 		static void Main(string[] args)
 		{
 			var port = args.Length > 0 ? int.Parse(args[0]) : 5080;
-			var seed = args.Length > 1 ? args[1] : Path.Combine(AppContext.BaseDirectory, "seed.json");
-			var server = new Server(seed);
+			Start(port, args.Length > 1 ? args[1] : null);
+			Console.WriteLine("backend listening on http://127.0.0.1:" + port + "/");
+			System.Threading.Thread.Sleep(System.Threading.Timeout.Infinite);
+		}
+
+		/// <summary>Serves the seed's data on 127.0.0.1:port until the process ends.</summary>
+		public static Server Start(int port, string seedPath = null)
+		{
+			var server = new Server(seedPath ?? Path.Combine(AppContext.BaseDirectory, "seed.json"));
 			var listener = new HttpListener();
 			listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
 			listener.Start();
-			Console.WriteLine("backend listening on http://127.0.0.1:" + port + "/");
-			while (true)
+			new System.Threading.Thread(() =>
 			{
-				var context = listener.GetContext();
-				System.Threading.Tasks.Task.Run(() => server.Serve(context));
-			}
+				while (true)
+				{
+					var context = listener.GetContext();
+					System.Threading.Tasks.Task.Run(() => server.Serve(context));
+				}
+			}) { IsBackground = true, Name = "backend" }.Start();
+			return server;
 		}
+
+		/// <summary>The stored records of a kind, as the app would download them (for checking what an upload left).</summary>
+		public List<JObject> Stored(string kind)
+		{
+			lock (_lock) return Live(_kinds[kind].Records).Select(r => (JObject)r.Data.DeepClone()).ToList();
+		}
+
+		/// <summary>How many requests of each path the server has answered.</summary>
+		public Dictionary<string, int> Requests { get; } = new Dictionary<string, int>();
+
+		public bool Log = true;
 
 		public void Serve(HttpListenerContext context)
 		{
@@ -355,7 +376,8 @@ namespace Backend
 			response.ContentLength64 = bytes.Length;
 			response.OutputStream.Write(bytes, 0, bytes.Length);
 			response.Close();
-			Console.WriteLine(request.HttpMethod + " " + path + " -> " + (reply == null ? "404" : (bool)reply["success"] ? "ok" : "error " + reply["result"]?["error_code"]));
+			lock (Requests) Requests[path] = Requests.TryGetValue(path, out var count) ? count + 1 : 1;
+			if (Log) Console.WriteLine(request.HttpMethod + " " + path + " -> " + (reply == null ? "404" : (bool)reply["success"] ? "ok" : "error " + reply["result"]?["error_code"]));
 		}
 	}
 }

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Collections.Generic;
 using StandIn;
 using Xunit;
 
@@ -11,8 +12,18 @@ namespace VelneNia.Tests
 	/// <summary>The one launched app all tests share, as on a device; the page's part is played through Phone.</summary>
 	public static class TestDevice
 	{
+		/// <summary>The backend replacement the app is pointed at (VELNENIA_BACKEND_URL), on a free loopback port.</summary>
+		public static Backend.Server Backend { get; private set; }
+
 		static readonly Lazy<bool> Launched = new Lazy<bool>(() =>
 		{
+			var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+			probe.Start();
+			var port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
+			probe.Stop();
+			Backend = global::Backend.Server.Start(port);
+			Backend.Log = false;
+			Environment.SetEnvironmentVariable("VELNENIA_BACKEND_URL", "http://127.0.0.1:" + port);
 			var data = Path.Combine(Path.GetTempPath(), "velnenia-tests-" + Guid.NewGuid().ToString("N"));
 			Phone.Launch(typeof(Shared.MainActivity).Assembly.Location, data);
 			Phone.MainThread.WaitIdle();
@@ -22,6 +33,34 @@ namespace VelneNia.Tests
 		public static string DataFolder => Environment.GetEnvironmentVariable("HOME");
 
 		public static void Start() { _ = Launched.Value; }
+
+		// The synchronizer is internal to the app; its state is read as the app holds it.
+		public static readonly Type SynchronizerType = typeof(VelneNia.DataAccessLayer.Contact).Assembly.GetType("VelneNia.DataAccessLayer.DataSynchronizer");
+		public static object Synchronizer => SynchronizerType.GetMethod("GetInstance").Invoke(null, null);
+		public static T SynchronizerMember<T>(string name)
+		{
+			var flags = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic;
+			return (T)(SynchronizerType.GetProperty(name, flags)?.GetValue(Synchronizer) ?? SynchronizerType.GetField(name, flags).GetValue(Synchronizer));
+		}
+
+		/// <summary>Logs the seed's user in (once, or again after a logout) and waits for the synchronizer and its first pass.</summary>
+		public static void LogIn()
+		{
+			Start();
+			if (VelneNia.DataAccessLayer.SessionParameter.GetSessionParameter("SESSION_LOGGED_IN")?.ParameterValue == "YES") return;
+			var after = Phone.Scripts.Count;
+			Assert.Contains("\"loggedIn\":\"true\"", Call("Login", "{\"accountId\":\"1001\",\"email\":\"alice\",\"password\":\"correct horse\"}", "LoginCallback"));
+			Assert.True(System.Threading.SpinWait.SpinUntil(() => SynchronizerMember<bool>("IsRunning"), 30000));
+			Phone.WaitForScript("Publish_LastSync", after, 60000);
+		}
+
+		/// <summary>Logs out as the page does and waits until the server has heard of it.</summary>
+		public static void LogOut()
+		{
+			var before = Backend.Requests.GetValueOrDefault("/api/mobile/v6/logout");
+			Phone.Call("Logout", "{}").Wait();
+			Assert.True(System.Threading.SpinWait.SpinUntil(() => Backend.Requests.GetValueOrDefault("/api/mobile/v6/logout") > before, 10000));
+		}
 
 		/// <summary>Calls a bridge method as the page does and waits for the script that answers it.</summary>
 		public static string Call(string method, string json, string answer, int timeoutMs = 15000)
