@@ -26,11 +26,11 @@ namespace Shared {
                 string rightTangoentityIdentifier = relatonObject["RightEntityIdentifier"].ToString();
                 string relationName = relatonObject["RelationName"].ToString();
 
-                if (leftEntityType == EntityTypes.Contact) {
-                    if (rightEntityType == EntityTypes.Matter) {
+                if (leftEntityType == EntityTypes.Matter) {
+                    if (rightEntityType == EntityTypes.Contact) {
                         Matter matter = Matter.GetMatterWithIdentifier(leftTangoentityIdentifier);
                         Contact relatedContact = Contact.GetContactWithIdentifier(rightTangoentityIdentifier);
-                        TangoRelation relation = TangoRelation.GetRelationsWithLeftIdentifier(leftTangoentityIdentifier, EntityTypes.Contact, EntityTypes.Matter).Where(item => (relatedContact.Identifier.Equals(item.RightEntityIdentifier) || relatedContact.ExternalIdentifier.Equals(item.RightEntityExternalIdentifier)) && (relationName.Equals(item.RelationName))).ToList().FirstOrDefault();
+                        TangoRelation relation = TangoRelation.GetRelationsWithLeftIdentifier(leftTangoentityIdentifier, EntityTypes.Matter, EntityTypes.Contact).Where(item => (relatedContact.Identifier.Equals(item.RightEntityIdentifier) || relatedContact.ExternalIdentifier.Equals(item.RightEntityExternalIdentifier)) && (relationName.Equals(item.RelationName))).ToList().FirstOrDefault();
 
                         if (relation == null) {
                             HideSpinner("");

@@ -337,6 +337,12 @@ namespace Backend
 			lock (_lock) return Live(_kinds[kind].Records).Select(r => (JObject)r.Data.DeepClone()).ToList();
 		}
 
+		/// <summary>The stored relations of a kind.</summary>
+		public List<JObject> StoredRelations(string kind)
+		{
+			lock (_lock) return Live(_kinds[kind].Relations).Select(r => (JObject)r.Data.DeepClone()).ToList();
+		}
+
 		/// <summary>How many requests of each path the server has answered.</summary>
 		public Dictionary<string, int> Requests { get; } = new Dictionary<string, int>();
 

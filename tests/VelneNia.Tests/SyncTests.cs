@@ -18,7 +18,7 @@ namespace VelneNia.Tests
 		static string Session(string name) => SessionParameter.GetSessionParameter(name)?.ParameterValue;
 
 		[Fact]
-		public void Login_downloads_every_table_and_a_wrong_password_answers_the_servers_error()
+		public void Login_downloads_every_table_and_a_wrong_password_answers_the_servers_error_with_its_caption()
 		{
 			Assert.NotNull(Contact.GetContactWithExternalIdentifier("CON-1"));
 			Assert.NotNull(Matter.GetMatterWithExternalIdentifier("MAT-1"));
@@ -28,6 +28,7 @@ namespace VelneNia.Tests
 			var answer = TestDevice.Call("Login", "{\"accountId\":\"1001\",\"email\":\"alice\",\"password\":\"wrong\"}", "LoginCallback");
 			Assert.Contains("\"loggedIn\":\"false\"", answer);
 			Assert.Contains("Invalid account number, user name or password.", answer);
+			Assert.Contains("\"ErrorInfo\":\"Invalid credentials. Please check login credentials and try again.\"", answer);
 		}
 
 		[Fact]

@@ -201,8 +201,9 @@ namespace VelneNia.DataAccessLayer
 		}
 
 		/// <summary>
-		/// Relates two entities under a relation name. An existing relation of the same two
-		/// entities and name is updated; one not uploaded yet stays Added.
+		/// Relates two entities under a relation name. The stored relation with that server
+		/// identifier, or else of the same two entities and name, is updated (an edit of one not
+		/// uploaded yet stays Added); otherwise a new one is stored.
 		/// </summary>
 		public static void UpsertRelation(EntityTypes leftType, BaseEntity left, EntityTypes rightType, BaseEntity right, string relationName, StatusTypes status, string externalIdentifier)
 		{
@@ -225,13 +226,15 @@ namespace VelneNia.DataAccessLayer
 			var name = relation.RelationName;
 			lock (Database.GetInstance().DatabaseLock)
 			{
-				var stored = Connection.Table<TangoRelation>().Where(item => item.LeftEntityIdentifier == left.Identifier && item.RightEntityIdentifier == right.Identifier
+				var externalKey = relation.ExternalIdentifier;
+				var stored = externalKey == null ? null : Connection.Table<TangoRelation>().Where(item => item.ExternalIdentifier == externalKey).FirstOrDefault();
+				stored = stored ?? Connection.Table<TangoRelation>().Where(item => item.LeftEntityIdentifier == left.Identifier && item.RightEntityIdentifier == right.Identifier
 					&& item._LeftEntityType == leftColumn && item._RightEntityType == rightColumn && item.RelationName == name).FirstOrDefault();
 				if (stored != null)
 				{
 					relation.Identifier = stored.Identifier;
 					relation.ExternalIdentifier = relation.ExternalIdentifier ?? stored.ExternalIdentifier;
-					if (stored.RelationStatus == StatusTypes.Added)
+					if (stored.RelationStatus == StatusTypes.Added && status == StatusTypes.Updated)
 					{
 						relation.RelationStatus = StatusTypes.Added;
 					}
