@@ -253,12 +253,12 @@ namespace Shared
             String value = JObject.Parse(json)["searchText"].ToString();
             try
             {
-                // The search text is lowercased before searching. Results for a successful search
-                // are not reported from this method.
+                // The search text is lowercased before searching; the search itself reports its
+                // results to the page.
                 value = value.ToLower();
 
                 // All completion types are searched, whatever the page is showing.
-                await Note.SearchNote(value,ActivityCompletionTypes.all);
+                await Note.SearchNote(value,ActivityCompletionTypes.all, false);
             }
             catch (Exception err)
             {
@@ -522,11 +522,11 @@ namespace Shared
             String value = JObject.Parse(json)["searchText"].ToString();
             try
             {
-                // The search text is lowercased. A successful search reports nothing from this
-                // method.
+                // The search text is lowercased; the search itself reports its results to the
+                // page.
                 value = value.ToLower();
 
-                await ToDos.SearchToDos(value, ActivityCompletionTypes.all);
+                await ToDos.SearchToDos(value, ActivityCompletionTypes.all, false);
             }
             catch (Exception err)
             {

@@ -23,7 +23,7 @@ namespace VelneNia.Tests
 		{
 			var id = NewMatter("Orchard lease");
 			Assert.Contains("\"result\":\"True\"", TestDevice.Call("AddMatterRelation", "{\"data\":{\"LeftEntityIdentifier\":\"mat-1\",\"RightEntityIdentifier\":\"con-2\",\"RelationName\":\"tenant\"}}", "AddMatterRelationCallback"));
-			Assert.NotNull(TestDevice.Call("SyncNow", "{}", "Publish_LastSync"));
+			TestDevice.Sync();
 			var external = Matter.GetMatterWithIdentifier(id).ExternalIdentifier;
 			Assert.StartsWith("MAT-", external);
 			Assert.Contains(TestDevice.Backend.Stored("Matters"), m => (string)m["ExternalIdentifier"] == external);

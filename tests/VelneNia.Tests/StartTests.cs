@@ -16,7 +16,9 @@ namespace VelneNia.Tests
 		{
 			var answer = TestDevice.Call("IsReady", "{\"email\":\"\",\"autoLogIn\":\"false\"}", "IsReadyCallback");
 			Assert.Contains("\"result\":\"True\"", answer);
-			var database = Directory.GetFiles(Path.Combine(TestDevice.DataFolder, "Documents"), "*.sqlite3").Single();
+			string[] databases = null;
+			Assert.True(SpinWait.SpinUntil(() => (databases = Directory.GetFiles(Path.Combine(TestDevice.DataFolder, "Documents"), "*.sqlite3")).Length == 1, 5000));
+			var database = databases[0];
 			var header = new byte[15];
 			using (var file = File.Open(database, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)) file.Read(header, 0, 15);
 			Assert.NotEqual("SQLite format 3", System.Text.Encoding.ASCII.GetString(header));

@@ -48,7 +48,7 @@ namespace VelneNia.Tests
 			Assert.Contains("\"result\":\"True\"", added);
 			Assert.Null(Contact.GetContactWithIdentifier(id).ExternalIdentifier);
 
-			Assert.NotNull(TestDevice.Call("SyncNow", "{}", "Publish_LastSync"));
+			TestDevice.Sync();
 			var external = Contact.GetContactWithIdentifier(id).ExternalIdentifier;
 			Assert.StartsWith("CON-", external);
 			Assert.Contains(TestDevice.Backend.Stored("Contacts"), c => (string)c["ExternalIdentifier"] == external && (string)c["FirstName"] == "Fay");

@@ -54,6 +54,14 @@ namespace VelneNia.Tests
 			Phone.WaitForScript("Publish_LastSync", after, 60000);
 		}
 
+		/// <summary>Runs a sync pass as the page's SyncNow does, once no other pass is running, and waits for its end.</summary>
+		public static void Sync()
+		{
+			Assert.True(System.Threading.SpinWait.SpinUntil(() => !SynchronizerMember<bool>("_isProcessing"), 60000));
+			Assert.NotNull(Call("SyncNow", "{}", "Publish_LastSync", 60000));
+			Assert.True(System.Threading.SpinWait.SpinUntil(() => !SynchronizerMember<bool>("_isProcessing"), 60000));
+		}
+
 		/// <summary>Logs out as the page does and waits until the server has heard of it.</summary>
 		public static void LogOut()
 		{
