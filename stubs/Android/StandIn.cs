@@ -98,6 +98,7 @@ namespace StandIn
 		public static string VersionName = "1.0.0.1";
 		public static bool Offline;
 		public static bool DenyPermissions;
+		/// <summary>Intent actions and URI schemes no app on the device handles.</summary>
 		public static readonly HashSet<string> NoHandlerFor = new HashSet<string>();
 
 		static readonly HashSet<string> Granted = new HashSet<string>();
@@ -184,6 +185,8 @@ namespace StandIn
 
 		internal static void OpenUri(Uri uri)
 		{
+			if (NoHandlerFor.Contains(uri.Scheme))
+				throw new ActivityNotFoundException("No Activity found to handle Intent { act=android.intent.action.VIEW dat=" + uri + " }");
 			lock (_uris) _uris.Add(uri);
 			Print("open uri: " + uri);
 		}
