@@ -116,7 +116,8 @@ namespace Backend
 				var resource = slash < 0 ? name : name.Substring(0, slash);
 				if (method == "GET" && _kinds.TryGetValue(resource, out var listed) && listed.Url.Equals(resource, StringComparison.OrdinalIgnoreCase))
 					return List(listed, header("task"));
-				if (method == "POST" && resource.EndsWith("N") && _kinds.TryGetValue(resource.Substring(0, resource.Length - 1), out var changed))
+				if (method == "POST" && resource.EndsWith("N") && _kinds.TryGetValue(resource.Substring(0, resource.Length - 1), out var changed)
+					&& changed.Url.Equals(resource.Substring(0, resource.Length - 1), StringComparison.OrdinalIgnoreCase))
 					return Delta(changed, slash < 0 ? "" : name.Substring(slash + 1), token, session, header("water_mark"), body);
 				return null;
 			}
