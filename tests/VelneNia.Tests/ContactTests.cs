@@ -55,9 +55,10 @@ namespace VelneNia.Tests
 		}
 
 		[Fact]
-		public void GetContactDetail_answers_the_contact()
+		public void GetContactDetail_answers_the_contact_and_fails_without_an_identifier()
 		{
 			Assert.Contains("\"FirstName\\\":\\\"Dana\\\"", TestDevice.Call("GetContactDetail", "{\"Identifier\":\"con-1\",\"ExternalIdentifier\":\"CON-1\"}", "GetContactDetailCallback"));
+			Assert.Contains("\"result\":\"False\"", TestDevice.Call("GetContactDetail", "{\"Identifier\":\"con-1\"}", "GetContactDetailCallback"));
 		}
 
 		[Fact]
