@@ -67,8 +67,9 @@ namespace VelneNia.DataAccessLayer
 			{
 				var relations = Connection.Table<TangoRelation>().Where(item => (item.LeftEntityIdentifier == identifier || (hasExternal && item.LeftEntityExternalIdentifier == externalIdentifier))
 					&& item._LeftEntityType == left && (anyRight || item._RightEntityType == right)).ToList();
-				return relations.Where(item => !EntityMobileDelta.GetEntityMobileDelta(item.RightEntityType, EntityMobileDelta.DeltaTypes.Deleted)
-					.Exists(entityItem => entityItem.Identifier == item.RightEntityIdentifier)).ToList();
+				var deleted = relations.Select(item => item.RightEntityType).Distinct().ToDictionary(type => type,
+					type => new HashSet<string>(EntityMobileDelta.GetEntityMobileDelta(type, EntityMobileDelta.DeltaTypes.Deleted).Select(delta => delta.Identifier)));
+				return relations.Where(item => !deleted[item.RightEntityType].Contains(item.RightEntityIdentifier)).ToList();
 			}
 		}
 
@@ -82,8 +83,8 @@ namespace VelneNia.DataAccessLayer
 			{
 				var relations = Connection.Table<TangoRelation>().Where(item => (item.RightEntityIdentifier == identifier || (hasExternal && item.RightEntityExternalIdentifier == externalIdentifier))
 					&& item._LeftEntityType == left && item._RightEntityType == right).ToList();
-				return relations.Where(item => !EntityMobileDelta.GetEntityMobileDelta(leftType, EntityMobileDelta.DeltaTypes.Deleted)
-					.Exists(entityItem => entityItem.Identifier == item.LeftEntityIdentifier)).ToList();
+				var deleted = new HashSet<string>(EntityMobileDelta.GetEntityMobileDelta(leftType, EntityMobileDelta.DeltaTypes.Deleted).Select(delta => delta.Identifier));
+				return relations.Where(item => !deleted.Contains(item.LeftEntityIdentifier)).ToList();
 			}
 		}
 
