@@ -49,7 +49,7 @@ namespace Android.OS
 {
 	public class Bundle : Java.Lang.Object { }
 
-	public enum BuildVersionCodes { Lollipop = 21, M = 23, Tiramisu = 33 }
+	public enum BuildVersionCodes { Tiramisu = 33 }
 
 	/// <summary>The stand-in device's build: a real (non-emulator) device on API 33.</summary>
 	public static class Build
@@ -134,7 +134,6 @@ namespace Android.Graphics
 {
 	public struct Color
 	{
-		public int ToArgb() => unchecked((int)0xFF000000);
 		public static Color Black => new Color();
 	}
 
@@ -177,11 +176,7 @@ namespace Android.Views
 	[Flags]
 	public enum SoftInput { StateVisible = 4, AdjustResize = 0x10 }
 
-	public class KeyEvent : Java.Lang.Object
-	{
-		public KeyEvent(Keycode code) { KeyCode = code; }
-		public Keycode KeyCode { get; }
-	}
+	public class KeyEvent : Java.Lang.Object { }
 
 	public class Window : Java.Lang.Object
 	{
@@ -190,11 +185,9 @@ namespace Android.Views
 
 	public class View : Java.Lang.Object
 	{
-		public View(Android.Content.Context context) { Context = context; }
-		public Android.Content.Context Context { get; }
+		public View(Android.Content.Context context) { }
 		public ViewStates Visibility { get; set; }
-		public bool HasFocus { get; private set; }
-		public bool RequestFocus() { HasFocus = true; return true; }
+		public bool RequestFocus() => true;
 		public void SetLayerType(LayerType layerType, Android.Graphics.Paint paint) { }
 		public virtual bool OnKeyPreIme(Keycode keyCode, KeyEvent e) => false;
 	}
@@ -252,8 +245,6 @@ namespace Android.Webkit
 
 		public WebSettings Settings { get; } = new WebSettings();
 
-		public string Url { get; private set; }
-
 		public void SetWebViewClient(WebViewClient client) { _client = client; }
 
 		public void AddJavascriptInterface(Java.Lang.Object obj, string name) => Phone.RegisterBridge(this, name, obj);
@@ -267,7 +258,6 @@ namespace Android.Webkit
 				Phone.PageScript(url);
 				return;
 			}
-			Url = url;
 			Phone.MainThread.Post(() => _client?.OnPageFinished(this, url));
 		}
 
@@ -296,7 +286,6 @@ namespace Android.Content
 		public const string ActionSendto = "android.intent.action.SENDTO";
 		public const string ActionCall = "android.intent.action.CALL";
 		public const string ActionDial = "android.intent.action.DIAL";
-		public const string ActionView = "android.intent.action.VIEW";
 		public const string ExtraEmail = "android.intent.extra.EMAIL";
 		public const string ExtraSubject = "android.intent.extra.SUBJECT";
 		public const string ExtraText = "android.intent.extra.TEXT";

@@ -115,7 +115,6 @@ namespace StandIn
 		static readonly Dictionary<string, Java.Lang.Object> _bridges = new Dictionary<string, Java.Lang.Object>();
 
 		public static Activity Activity { get; private set; }
-		public static object Renderer { get; internal set; }
 		public static bool Finished { get; private set; }
 		public static bool InBackground { get; private set; }
 
@@ -264,7 +263,7 @@ namespace StandIn
 			MainThread.Run(() =>
 			{
 				var view = Android.Webkit.WebView.Current;
-				view?.OnKeyPreIme(Android.Views.Keycode.Back, new Android.Views.KeyEvent(Android.Views.Keycode.Back));
+				view?.OnKeyPreIme(Android.Views.Keycode.Back, new Android.Views.KeyEvent());
 			});
 		}
 

@@ -24,8 +24,6 @@ namespace Xamarin.Forms
 		[Obsolete("Context is obsolete as of version 2.5. Please use a local context instead.")]
 		public static global::Android.Content.Context Context { get; private set; }
 
-		public static bool IsInitialized { get; private set; }
-
 		/// <summary>
 		/// Stores the activity as the context, sets the platform services, and has Xamarin.Forms'
 		/// Registrar pick up [assembly: ExportRenderer]; [assembly: Dependency] is found by
@@ -38,7 +36,6 @@ namespace Xamarin.Forms
 			Device.PlatformServices = new AndroidPlatformServices();
 			DependencyService.Register<ISystemResourcesProvider, SystemResourcesProvider>();
 			Registrar.RegisterAll(new[] { typeof(ExportRendererAttribute) });
-			IsInitialized = true;
 		}
 
 		class SystemResourcesProvider : ISystemResourcesProvider
@@ -127,6 +124,8 @@ namespace Xamarin.Forms.Platform.Android
 	public class FormsAppCompatActivity : global::Android.App.Activity
 	{
 		Application _application;
+		// Held as Android's view tree holds it: the bridge and the web view client keep only weak references.
+		object _renderer;
 		bool _started, _stopped;
 
 		protected FormsAppCompatActivity() { }
@@ -147,9 +146,8 @@ namespace Xamarin.Forms.Platform.Android
 				var rendererType = Registrar.Registered.GetHandlerType(view.GetType());
 				if (rendererType != null)
 				{
-					var renderer = Activator.CreateInstance(rendererType);
-					rendererType.GetMethod("SetElement").Invoke(renderer, new object[] { view });
-					Phone.Renderer = renderer;
+					_renderer = Activator.CreateInstance(rendererType);
+					rendererType.GetMethod("SetElement").Invoke(_renderer, new object[] { view });
 				}
 			}
 		}
