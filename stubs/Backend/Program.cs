@@ -58,7 +58,6 @@ namespace Backend
 			Add(Uploading("ToDos", "Tasks", "ToDos", "Relations", "ToDoDto", "ToDo", "DueDateTime"));
 			Add(Uploading("Notes", "Notes", "Notes", "Relations", "NoteDto", "Note", "DisplayDate"));
 			Add(Uploading("Calls", "Calls", "Calls", "Relations", "CallDto", "Call", "CallDateTime"));
-			_kinds["ToDos"].Added = "AddedToDos"; _kinds["ToDos"].Updated = "UpdatedToDos"; _kinds["ToDos"].Related = "RelatedToDos";
 
 			var seed = JObject.Parse(File.ReadAllText(seedPath));
 			_account = (JObject)seed["account"];
