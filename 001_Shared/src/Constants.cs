@@ -12,5 +12,7 @@ namespace Shared
         /// </summary>
         public static int REQUEST_PLACEHOLDER_PERMISSION = 10000;
         #endregion
+
+        public static int REQUEST_MEDIA_CAPTURE = 4;
     }
 }

@@ -265,7 +265,7 @@ namespace Shared {
             try
             {
                 if (data != null && !(data == ""))
-                    DependencyService.Get<ICameraService>().GetMedia(data);
+                    DependencyService.Get<ICameraService>().GetMedia(data).ContinueWith(media => { if (media.Result != null) IonicCallback.GetMedia(media.Result); });
             }
             catch (Exception ex)
             {

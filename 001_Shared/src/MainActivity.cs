@@ -127,6 +127,15 @@ namespace Shared
             }
         }
 
+        protected override void OnActivityResult(int requestCode, [GeneratedEnum] Result resultCode, Intent data)
+        {
+            base.OnActivityResult(requestCode, resultCode, data);
+            if (requestCode == Constants.REQUEST_MEDIA_CAPTURE)
+            {
+                DependencyServices.CameraService.OnActivityResult(resultCode, data);
+            }
+        }
+
         /// <summary>
         /// Request permissions if needed
         /// </summary>

@@ -305,6 +305,7 @@ namespace Android.Content
 		public Intent SetType(string type) { Type = type; Data = null; return this; }
 		public Intent PutExtra(string name, string value) { Extras[name] = value; return this; }
 		public Intent PutExtra(string name, string[] value) { Extras[name] = value; return this; }
+		public Java.Lang.Object GetParcelableExtra(string name) => Extras.TryGetValue(name, out var value) ? value as Java.Lang.Object : null;
 
 		public override string ToString()
 		{
@@ -450,6 +451,8 @@ namespace Android.App
 		}
 	}
 
+	public enum Result { Canceled = 0, Ok = -1 }
+
 	public class Activity : Android.Content.ContextWrapper
 	{
 		public Activity() { BaseContext = this; }
@@ -468,6 +471,11 @@ namespace Android.App
 
 		public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, Android.Content.PM.Permission[] grantResults) { }
 
+		/// <summary>Starts the intent; the app that handles it answers through OnActivityResult with the same request code.</summary>
+		public void StartActivityForResult(Android.Content.Intent intent, int requestCode) => Phone.StartActivityForResult(this, intent, requestCode);
+
+		protected virtual void OnActivityResult(int requestCode, Result resultCode, Android.Content.Intent data) { }
+
 		/// <summary>Sends the task to the background: the activity pauses and stops.</summary>
 		public bool MoveTaskToBack(bool nonRoot)
 		{
@@ -476,6 +484,7 @@ namespace Android.App
 		}
 
 		internal void PerformCreate(Android.OS.Bundle bundle) => OnCreate(bundle);
+		internal void PerformActivityResult(int requestCode, Result resultCode, Android.Content.Intent data) => OnActivityResult(requestCode, resultCode, data);
 		internal void PerformStart() => OnStart();
 		internal void PerformRestart() => OnRestart();
 		internal void PerformResume() => OnResume();

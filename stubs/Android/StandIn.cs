@@ -182,6 +182,37 @@ namespace StandIn
 			Print("intent: " + intent);
 		}
 
+		static (Activity activity, int requestCode)? _awaitingResult;
+
+		internal static void StartActivityForResult(Activity activity, Intent intent, int requestCode)
+		{
+			StartActivity(intent);
+			lock (_intents) _awaitingResult = (activity, requestCode);
+		}
+
+		/// <summary>
+		/// The camera app answers the app's capture request: the picture file comes back as the
+		/// result's "data" extra, a Bitmap; no file means the user cancelled.
+		/// </summary>
+		public static void Camera(string pictureFile)
+		{
+			(Activity activity, int requestCode) request;
+			lock (_intents)
+			{
+				request = _awaitingResult ?? throw new InvalidOperationException("no app is waiting for the camera");
+				_awaitingResult = null;
+			}
+			Intent data = null;
+			if (pictureFile != null)
+			{
+				var bytes = File.ReadAllBytes(pictureFile);
+				data = new Intent((string)null);
+				data.Extras["data"] = Android.Graphics.BitmapFactory.DecodeByteArray(bytes, 0, bytes.Length) ?? throw new InvalidDataException(pictureFile + " is not an image");
+			}
+			Print("camera: " + (data == null ? "cancelled" : "took " + pictureFile));
+			MainThread.Post(() => request.activity.PerformActivityResult(request.requestCode, data == null ? Result.Canceled : Result.Ok, data));
+		}
+
 		internal static void OpenUri(Uri uri)
 		{
 			if (NoHandlerFor.Contains(uri.Scheme))

@@ -1,7 +1,8 @@
 // Stand-in for the Android device: it launches the app's MainLauncher activity and plays the
 // page's part on stdin/stdout. Each input line is a bridge call, `Method {json}` (or `Method` for
 // the methods that take no argument), or a device event: `back`, `background`, `foreground`,
-// `alarms` (the alarm clock reaches the set alarms), `wait N` (seconds), `quit`.
+// `alarms` (the alarm clock reaches the set alarms), `camera FILE` (the camera app returns that
+// picture), `camera cancel`, `wait N` (seconds), `quit`.
 // Everything the app shows (page scripts with their payloads decoded, alerts, intents, opened
 // URIs) is printed. Options: --data DIR (the app's data folder, kept between runs), --fresh
 // (start with an empty data folder).
@@ -46,6 +47,7 @@ while (!quit.IsSet && (line = Console.ReadLine()) != null)
 			case "background": Phone.Background(); break;
 			case "foreground": Phone.Foreground(); break;
 			case "alarms": Phone.Alarms.FireAll(); break;
+			case "camera": Phone.Camera(argument == "cancel" ? null : argument); break;
 			case "wait": Thread.Sleep(TimeSpan.FromSeconds(double.Parse(argument ?? "1"))); break;
 			case "quit": Phone.Quit(); break;
 			default:

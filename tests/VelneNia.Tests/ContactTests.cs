@@ -90,10 +90,21 @@ namespace VelneNia.Tests
 		}
 
 		[Fact]
-		public void GetMedia_asks_the_camera()
+		public void GetMedia_hands_the_camera_picture_to_the_page()
 		{
+			var jpeg = new byte[] { 0xFF, 0xD8, 0xFF, 0xE0, 1, 2, 3 };
+			var picture = Path.Combine(TestDevice.DataFolder, "picture.jpg");
+			File.WriteAllBytes(picture, jpeg);
+			var after = Phone.Scripts.Count;
 			Phone.Call("GetMedia", "{\"data\":\"image\"}").Wait();
 			Assert.Equal("android.media.action.IMAGE_CAPTURE", Phone.Intents.Last().Action);
+			Phone.Camera(picture);
+			Assert.Contains("\"imageB64\":\"" + Convert.ToBase64String(jpeg) + "\"", Phone.WaitForScript("GetMediaCallback", after)?.Decoded);
+
+			after = Phone.Scripts.Count;
+			Phone.Call("GetMedia", "{\"data\":\"image\"}").Wait();
+			Phone.Camera(null);
+			Assert.Null(Phone.WaitForScript("GetMediaCallback", after, 2000));
 		}
 	}
 }
