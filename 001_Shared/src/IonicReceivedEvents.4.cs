@@ -30,7 +30,7 @@ namespace Shared {
                     if (rightEntityType == EntityTypes.Contact) {
                         Matter matter = Matter.GetMatterWithIdentifier(leftTangoentityIdentifier);
                         Contact relatedContact = Contact.GetContactWithIdentifier(rightTangoentityIdentifier);
-                        TangoRelation relation = TangoRelation.GetRelationsWithLeftIdentifier(leftTangoentityIdentifier, EntityTypes.Matter, EntityTypes.Contact).Where(item => (relatedContact.Identifier.Equals(item.RightEntityIdentifier) || relatedContact.ExternalIdentifier.Equals(item.RightEntityExternalIdentifier)) && (relationName.Equals(item.RelationName))).ToList().FirstOrDefault();
+                        TangoRelation relation = TangoRelation.GetRelationsWithLeftIdentifier(leftTangoentityIdentifier, EntityTypes.Matter, EntityTypes.Contact).Where(item => (relatedContact.Identifier.Equals(item.RightEntityIdentifier) || (relatedContact.ExternalIdentifier != null && relatedContact.ExternalIdentifier.Equals(item.RightEntityExternalIdentifier))) && (relationName.Equals(item.RelationName))).ToList().FirstOrDefault();
 
                         if (relation == null) {
                             HideSpinner("");

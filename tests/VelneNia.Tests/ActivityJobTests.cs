@@ -89,6 +89,18 @@ namespace VelneNia.Tests
 		}
 
 		[Fact]
+		public void A_time_card_for_a_call_added_here_reaches_the_server_after_the_call()
+		{
+			var call = Guid.NewGuid().ToString();
+			Ok(TestDevice.Call("AddCall", "{\"data\":" + Entity(call, "Ferry call", "\"CallDateTime\":\"2026-12-13T09:00:00Z\",") + "}", "AddCallCallback"));
+			var card = Guid.NewGuid().ToString();
+			Ok(TestDevice.Call("AddTimeCard", "{\"data\":{\"Identifier\":\"" + card + "\",\"DisplayName\":\"Ferry call\",\"Date\":\"2026-12-13T00:00:00Z\",\"TotalHrs\":0.25,\"WorkCode\":{\"Identifier\":\"wc-1\"},\"Projects\":[],\"Contacts\":[],\"Matters\":[]},\"relationType\":\"4\",\"relationIdentifier\":\"" + call + "\",\"timerActive\":false}", "AddTimeCardCallback"));
+			TestDevice.Sync();
+			TestDevice.Sync();
+			Assert.StartsWith("TIM-", TimeCard.GetTimeCardWithIdentifier(card).ExternalIdentifier);
+		}
+
+		[Fact]
 		public void RemoveTimeCard_drops_the_queued_upload()
 		{
 			var card = Guid.NewGuid().ToString();

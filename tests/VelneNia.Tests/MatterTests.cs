@@ -33,6 +33,19 @@ namespace VelneNia.Tests
 		}
 
 		[Fact]
+		public void A_contact_related_to_a_matter_both_added_here_reaches_the_server_with_its_relation()
+		{
+			var matter = NewMatter("Mill race");
+			var contact = Guid.NewGuid().ToString();
+			Assert.Contains("\"result\":\"True\"", TestDevice.Call("AddContact", "{\"data\":{\"Identifier\":\"" + contact + "\",\"FirstName\":\"Ada\",\"LastName\":\"Mill\",\"DisplayName\":\"Ada Mill\",\"IsPrimary\":true},\"relation\":{\"matterID\":\"" + matter + "\",\"type\":[\"miller\"]}}", "AddContactCallback"));
+			TestDevice.Sync();
+			TestDevice.Sync();
+			var matterExternal = Matter.GetMatterWithIdentifier(matter).ExternalIdentifier;
+			var contactExternal = Contact.GetContactWithIdentifier(contact).ExternalIdentifier;
+			Assert.Contains(TestDevice.Backend.StoredRelations("Matters"), r => (string)r["LeftEntityExternalIdentifier"] == matterExternal && (string)r["RightEntityExternalIdentifier"] == contactExternal && (string)r["RelationName"] == "miller");
+		}
+
+		[Fact]
 		public void EditMatter_stores_the_change()
 		{
 			var id = NewMatter("Quarry");

@@ -58,5 +58,15 @@ namespace VelneNia.Tests
 			Assert.Contains("\"result\":\"True\"", answer);
 			Assert.DoesNotContain(TangoRelation.GetRelationsWithLeftIdentifier("mat-1", EntityTypes.Matter, EntityTypes.Contact), r => r.RelationName == "guarantor");
 		}
+
+		[Fact]
+		public void DeleteRelation_removes_the_relation_of_a_contact_not_yet_uploaded()
+		{
+			var contact = Guid.NewGuid().ToString();
+			Assert.Contains("\"result\":\"True\"", TestDevice.Call("AddContact", "{\"data\":{\"Identifier\":\"" + contact + "\",\"FirstName\":\"Noor\",\"LastName\":\"Vance\",\"DisplayName\":\"Noor Vance\",\"IsPrimary\":true},\"relation\":{\"matterID\":\"mat-1\",\"type\":[\"ward\"]}}", "AddContactCallback"));
+			var answer = TestDevice.Call("DeleteRelation", "{\"relation\":{\"LeftEntityType\":12,\"RightEntityType\":8,\"LeftEntityIdentifier\":\"mat-1\",\"RightEntityIdentifier\":\"" + contact + "\",\"RelationName\":\"ward\"}}", "DeleteRelationCallback");
+			Assert.Contains("\"result\":\"True\"", answer);
+			Assert.Empty(TangoRelation.GetRelationsWithRightIdentifier(contact, EntityTypes.Matter, EntityTypes.Contact));
+		}
 	}
 }

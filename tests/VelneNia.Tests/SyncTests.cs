@@ -91,6 +91,33 @@ namespace VelneNia.Tests
 			Assert.True(TestDevice.Backend.Requests.Where(r => r.Key.Contains("/ExternalTypesN/")).Sum(r => r.Value) > before);
 		}
 
+		/// <summary>Adds a note, a call and a to-do dated years back and syncs them, so no pending change keeps them.</summary>
+		static Func<bool> OldActivitiesSynced()
+		{
+			var ids = new[] { "Note", "Call", "ToDo" }.Select(kind =>
+			{
+				var id = Guid.NewGuid().ToString();
+				Assert.NotNull(TestDevice.Call("Add" + kind, "{\"data\":{\"Identifier\":\"" + id + "\",\"Subject\":\"Old " + kind + "\",\"DisplayName\":\"Old " + kind + "\",\"DisplayDate\":\"2020-01-01T00:00:00Z\",\"Users\":[],\"AssociatedUsers\":[],\"Contacts\":[],\"Matters\":[]}}", "Add" + kind + "Callback"));
+				return id;
+			}).ToArray();
+			TestDevice.Sync();
+			Assert.NotNull(Note.GetNoteWithIdentifier(ids[0]));
+			return () => Note.GetNoteWithIdentifier(ids[0]) == null && Call.GetCallWithIdentifier(ids[1]) == null && ToDos.GetToDosWithIdentifier(ids[2]) == null;
+		}
+
+		[Fact]
+		public void DataRefresh_and_the_cron_alarm_remove_notes_calls_and_todos_outside_the_keep_window()
+		{
+			var removed = OldActivitiesSynced();
+			Assert.NotNull(TestDevice.Call("DataRefresh", "{}", "Publish_LastSync"));
+			Assert.True(removed());
+
+			removed = OldActivitiesSynced();
+			SessionParameter.UpsertSessionParameter(new SessionParameter { ParameterName = "CRON_JOBS_NEXT_SCHEDULE", ParameterValue = DateTime.UtcNow.AddMinutes(-1).Ticks.ToString() });
+			Phone.Alarms.FireAll();
+			Assert.True(SpinWait.SpinUntil(removed, 10000));
+		}
+
 		[Fact]
 		public void ResetDeviceData_downloads_again_and_logs_out()
 		{

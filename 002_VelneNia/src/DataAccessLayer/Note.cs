@@ -747,7 +747,7 @@ namespace VelneNia.DataAccessLayer
 
             lock (Database.GetInstance().DatabaseLock)
             {
-                var noteList = Database.GetInstance().DatabaseConnection.Table<Note>().Where(item => item.DisplayDate < thresholdOldDay || item.DisplayDate > thresholdNextDay).ToList();
+                var noteList = Database.GetInstance().DatabaseConnection.Table<Note>().AsEnumerable().Where(item => item.DisplayDate < thresholdOldDay || item.DisplayDate > thresholdNextDay).ToList();
                 // Notes with any pending delta (added, updated or deleted) are kept, so unsynced
                 // changes are not lost by pruning.
                 if (noteList.Count > 0)

@@ -4,6 +4,7 @@ using System.Linq;
 using Newtonsoft.Json;
 
 using SQLite.Net.Attributes;
+using VelneNia.Utilities;
 
 namespace VelneNia.DataAccessLayer
 {
@@ -95,7 +96,9 @@ namespace VelneNia.DataAccessLayer
 			var right = TypeColumn(rightType);
 			lock (Database.GetInstance().DatabaseLock)
 			{
-				return Connection.Table<TangoRelation>().Where(item => item._LeftEntityType == left && item._RightEntityType == right && item.RelationStatus != StatusTypes.None).ToList();
+				var relations = Connection.Table<TangoRelation>().Where(item => item._LeftEntityType == left && item._RightEntityType == right && item.RelationStatus != StatusTypes.None).ToList();
+				IdentityLookup.MapIdentityByInternal(relations);
+				return relations;
 			}
 		}
 
@@ -104,7 +107,9 @@ namespace VelneNia.DataAccessLayer
 			var left = TypeColumn(leftType);
 			lock (Database.GetInstance().DatabaseLock)
 			{
-				return Connection.Table<TangoRelation>().Where(item => item._LeftEntityType == left && item.RelationStatus == status).ToList();
+				var relations = Connection.Table<TangoRelation>().Where(item => item._LeftEntityType == left && item.RelationStatus == status).ToList();
+				IdentityLookup.MapIdentityByInternal(relations);
+				return relations;
 			}
 		}
 
@@ -113,7 +118,9 @@ namespace VelneNia.DataAccessLayer
 			var right = TypeColumn(rightType);
 			lock (Database.GetInstance().DatabaseLock)
 			{
-				return Connection.Table<TangoRelation>().Where(item => item._RightEntityType == right && item.RelationStatus == status).ToList();
+				var relations = Connection.Table<TangoRelation>().Where(item => item._RightEntityType == right && item.RelationStatus == status).ToList();
+				IdentityLookup.MapIdentityByInternal(relations);
+				return relations;
 			}
 		}
 
