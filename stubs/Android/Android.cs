@@ -82,7 +82,7 @@ namespace Android.Content.PM
 	public enum ScreenOrientation { FullUser = 13 }
 
 	[Flags]
-	public enum PackageInfoFlags { None = 0 }
+	public enum PackageInfoFlags { }
 
 	public class PackageInfo : Java.Lang.Object
 	{
@@ -104,7 +104,7 @@ namespace Android.Net
 		public static Uri Parse(string uriString) => new Uri(uriString);
 		public static Uri FromParts(string scheme, string ssp, string fragment)
 			=> new Uri(scheme + ":" + Encode(ssp) + (fragment != null ? "#" + Encode(fragment) : ""));
-		static string Encode(string text) => System.Uri.EscapeDataString(text ?? "").Replace("%2A", "*").Replace("!", "!").Replace("'", "'");
+		static string Encode(string text) => System.Uri.EscapeDataString(text ?? "").Replace("%2A", "*");
 		public override string ToString() => _text;
 	}
 
@@ -145,7 +145,7 @@ namespace Android.Graphics
 	/// </summary>
 	public class Bitmap : Java.Lang.Object
 	{
-		public enum CompressFormat { Jpeg, Png, Webp }
+		public enum CompressFormat { Jpeg }
 		internal byte[] Bytes;
 		public bool Compress(CompressFormat format, int quality, System.IO.Stream stream)
 		{
@@ -186,7 +186,17 @@ namespace Android.Views
 	public class View : Java.Lang.Object
 	{
 		public View(Android.Content.Context context) { }
-		public ViewStates Visibility { get; set; }
+		ViewStates _visibility;
+		/// <summary>The device prints when the view is shown or hidden.</summary>
+		public ViewStates Visibility
+		{
+			get => _visibility;
+			set
+			{
+				if (value != _visibility) Phone.Print(GetType().Name + (value == ViewStates.Visible ? " shown" : " hidden"));
+				_visibility = value;
+			}
+		}
 		public bool RequestFocus() => true;
 		public void SetLayerType(LayerType layerType, Android.Graphics.Paint paint) { }
 		public virtual bool OnKeyPreIme(Keycode keyCode, KeyEvent e) => false;
@@ -247,9 +257,9 @@ namespace Android.Webkit
 
 		public void SetWebViewClient(WebViewClient client) { _client = client; }
 
-		public void AddJavascriptInterface(Java.Lang.Object obj, string name) => Phone.RegisterBridge(this, name, obj);
+		public void AddJavascriptInterface(Java.Lang.Object obj, string name) => Phone.RegisterBridge(name, obj);
 
-		public void RemoveJavascriptInterface(string name) => Phone.RegisterBridge(this, name, null);
+		public void RemoveJavascriptInterface(string name) => Phone.RegisterBridge(name, null);
 
 		public void LoadUrl(string url)
 		{
@@ -345,7 +355,6 @@ namespace Android.App
 	public class ActivityAttribute : Attribute
 	{
 		public bool MainLauncher { get; set; }
-		public string Label { get; set; }
 		public Android.Content.PM.ConfigChanges ConfigurationChanges { get; set; }
 		public Android.Content.PM.ScreenOrientation ScreenOrientation { get; set; }
 		public Android.Views.SoftInput WindowSoftInputMode { get; set; }
@@ -461,11 +470,8 @@ namespace Android.App
 
 		protected virtual void OnCreate(Android.OS.Bundle savedInstanceState) { }
 		protected virtual void OnStart() { }
-		protected virtual void OnRestart() { }
 		protected virtual void OnResume() { }
-		protected virtual void OnPause() { }
 		protected virtual void OnStop() { }
-		protected virtual void OnDestroy() { }
 
 		public virtual void OnBackPressed() => Phone.Finish(this);
 
@@ -476,7 +482,7 @@ namespace Android.App
 
 		protected virtual void OnActivityResult(int requestCode, Result resultCode, Android.Content.Intent data) { }
 
-		/// <summary>Sends the task to the background: the activity pauses and stops.</summary>
+		/// <summary>Sends the task to the background: the activity stops.</summary>
 		public bool MoveTaskToBack(bool nonRoot)
 		{
 			Phone.MainThread.Post(() => Phone.Background(this));
@@ -486,11 +492,8 @@ namespace Android.App
 		internal void PerformCreate(Android.OS.Bundle bundle) => OnCreate(bundle);
 		internal void PerformActivityResult(int requestCode, Result resultCode, Android.Content.Intent data) => OnActivityResult(requestCode, resultCode, data);
 		internal void PerformStart() => OnStart();
-		internal void PerformRestart() => OnRestart();
 		internal void PerformResume() => OnResume();
-		internal void PerformPause() => OnPause();
 		internal void PerformStop() => OnStop();
-		internal void PerformDestroy() => OnDestroy();
 	}
 }
 

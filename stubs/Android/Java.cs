@@ -91,8 +91,7 @@ namespace Java.Security
 
 		public class PasswordProtection : Java.Lang.Object, IProtectionParameter
 		{
-			public PasswordProtection(char[] password) { Password = password; }
-			public char[] Password { get; }
+			public PasswordProtection(char[] password) { }
 		}
 
 		class RawKey : Javax.Crypto.ISecretKey

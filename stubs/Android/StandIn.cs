@@ -128,7 +128,7 @@ namespace StandIn
 
 		internal static Java.Lang.Object GetSystemService(string name) => _services.TryGetValue(name, out var service) ? service : null;
 
-		internal static void RegisterBridge(Android.Webkit.WebView view, string name, Java.Lang.Object bridge)
+		internal static void RegisterBridge(string name, Java.Lang.Object bridge)
 		{
 			lock (_bridges)
 			{
@@ -298,7 +298,7 @@ namespace StandIn
 			});
 		}
 
-		/// <summary>The user leaves the app (home key): the activity pauses and stops.</summary>
+		/// <summary>The user leaves the app (home key): the activity stops.</summary>
 		public static void Background(Activity activity = null)
 		{
 			activity = activity ?? Activity;
@@ -306,20 +306,18 @@ namespace StandIn
 			{
 				if (InBackground) return;
 				InBackground = true;
-				activity.PerformPause();
 				activity.PerformStop();
 				Print("app in background");
 			});
 		}
 
-		/// <summary>The user returns to the app: the activity restarts, starts and resumes.</summary>
+		/// <summary>The user returns to the app: the activity starts and resumes.</summary>
 		public static void Foreground()
 		{
 			MainThread.Run(() =>
 			{
 				if (!InBackground) return;
 				InBackground = false;
-				Activity.PerformRestart();
 				Activity.PerformStart();
 				Activity.PerformResume();
 				Print("app in foreground");
@@ -331,9 +329,7 @@ namespace StandIn
 			MainThread.Post(() =>
 			{
 				Finished = true;
-				activity.PerformPause();
 				activity.PerformStop();
-				activity.PerformDestroy();
 				Print("activity finished");
 			});
 		}

@@ -152,8 +152,6 @@ namespace Xamarin.Forms.Platform.Android
 			}
 		}
 
-		protected override void OnCreate(global::Android.OS.Bundle savedInstanceState) => base.OnCreate(savedInstanceState);
-
 		protected override void OnStart()
 		{
 			base.OnStart();
@@ -180,7 +178,5 @@ namespace Xamarin.Forms.Platform.Android
 			_stopped = true;
 			_application?.SendSleep();
 		}
-
-		public override void OnBackPressed() => base.OnBackPressed();
 	}
 }

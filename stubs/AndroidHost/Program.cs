@@ -4,7 +4,7 @@
 // `alarms` (the alarm clock reaches the set alarms), `camera FILE` (the camera app returns that
 // picture), `camera cancel`, `wait N` (seconds), `quit`.
 // Everything the app shows (page scripts with their payloads decoded, alerts, intents, opened
-// URIs) is printed. Options: --data DIR (the app's data folder, kept between runs), --fresh
+// URIs, the web view shown or hidden) is printed. Options: --data DIR (the app's data folder, kept between runs), --fresh
 // (start with an empty data folder).
 using System;
 using System.Collections.Generic;
@@ -18,7 +18,6 @@ var dataFolder = Path.Combine(Directory.GetCurrentDirectory(), ".device-data");
 for (int i = 0; i < args.Length; i++)
 {
 	if (args[i] == "--data" && i + 1 < args.Length) dataFolder = Path.GetFullPath(args[++i]);
-	else if (args[i] == "--fresh" && Directory.Exists(dataFolder)) Directory.Delete(dataFolder, true);
 }
 if (args.Contains("--fresh") && Directory.Exists(dataFolder)) Directory.Delete(dataFolder, true);
 

@@ -61,6 +61,12 @@ namespace Backend
 
 			var seed = JObject.Parse(File.ReadAllText(seedPath));
 			_account = (JObject)seed["account"];
+			// The seed's dates are written for its month; they move by the whole months from there to
+			// the current month, so the firm's windows around today keep holding them.
+			var seedMonth = DateTime.ParseExact((string)seed["month"], "yyyy-MM", CultureInfo.InvariantCulture);
+			var months = (DateTime.UtcNow.Year - seedMonth.Year) * 12 + DateTime.UtcNow.Month - seedMonth.Month;
+			foreach (var date in seed.Descendants().OfType<JValue>().Where(v => v.Type == JTokenType.Date).ToList())
+				date.Value = ((DateTime)date.Value).AddMonths(months);
 			foreach (var kind in _kinds.Values.Distinct())
 			{
 				foreach (JObject data in (JArray)seed["records"]?[kind.Name] ?? new JArray())
@@ -215,6 +221,8 @@ namespace Backend
 						o["LastModified"] = now.ToString("yyyy-MM-ddTHH:mm:ss.fffZ");
 						if (kind.Name == "TimeCards" && (o["Employee"] == null || o["Employee"].Type == JTokenType.Null))
 							o["Employee"] = _kinds["Employees"].Records.FirstOrDefault(e => (string)e.Data["Email"] == (string)session["email"])?.Data.DeepClone();
+						o.Remove("HasError");
+						o.Remove("ErrorType");
 						r.Data = o; r.ModifiedUtc = now; r.DeletedUtc = null; r.LastSession = token; r.LastRequest = request;
 						echoed.Add(r);
 						logs.Add(Log(id, r.Ext, "OK", task));

@@ -359,7 +359,7 @@ namespace SQLite.Net
 		readonly SQLiteConnection _connection;
 		readonly TableMapping _mapping;
 		readonly List<Expression> _where = new List<Expression>();
-		readonly List<(Expression key, bool ascending)> _order = new List<(Expression, bool)>();
+		readonly List<Expression> _order = new List<Expression>();
 		int? _skip, _take;
 
 		internal TableQuery(SQLiteConnection connection, TableMapping mapping)
@@ -383,17 +383,13 @@ namespace SQLite.Net
 			return query;
 		}
 
-		public TableQuery<T> OrderBy<U>(Expression<Func<T, U>> key) { var q = Clone(); q._order.Add((key.Body, true)); return q; }
-		public TableQuery<T> OrderByDescending<U>(Expression<Func<T, U>> key) { var q = Clone(); q._order.Add((key.Body, false)); return q; }
+		public TableQuery<T> OrderBy<U>(Expression<Func<T, U>> key) { var q = Clone(); q._order.Add(key.Body); return q; }
 		public TableQuery<T> Skip(int count) { var q = Clone(); q._skip = count; return q; }
 		public TableQuery<T> Take(int count) { var q = Clone(); q._take = count; return q; }
 
 		public int Count() => Convert.ToInt32(_connection.ExecuteScalar<long>("select count(*) from (" + Sql("*", out var args) + ")", args.ToArray()));
-		public int Count(Expression<Func<T, bool>> predicate) => Where(predicate).Count();
 		public T First() => Take(1).ToList().First();
 		public T FirstOrDefault() => Take(1).ToList().FirstOrDefault();
-		public T First(Expression<Func<T, bool>> predicate) => Where(predicate).First();
-		public T FirstOrDefault(Expression<Func<T, bool>> predicate) => Where(predicate).FirstOrDefault();
 
 		public int Delete(Expression<Func<T, bool>> predicate)
 		{
@@ -414,10 +410,10 @@ namespace SQLite.Net
 			if (_order.Count > 0)
 			{
 				var list = args;
-				sql.Append(" order by " + string.Join(", ", _order.Select(o => Translate(o.key, list) + (o.ascending ? "" : " desc"))));
+				sql.Append(" order by " + string.Join(", ", _order.Select(o => Translate(o, list))));
 			}
-			if (_take.HasValue || _skip.HasValue) sql.Append(" limit " + (_take ?? -1));
-			if (_skip.HasValue) sql.Append(" offset " + _skip.Value);
+			if (_take.HasValue || _skip.HasValue) { sql.Append(" limit ?"); args.Add(_take ?? -1); }
+			if (_skip.HasValue) { sql.Append(" offset ?"); args.Add(_skip.Value); }
 			return sql.ToString();
 		}
 

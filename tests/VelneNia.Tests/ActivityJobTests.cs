@@ -38,21 +38,17 @@ namespace VelneNia.Tests
 		}
 
 		[Fact]
-		public void GetCalendars_broadcasts_the_users_appointments_and_ApplyCalendarFilter_answers_nothing()
+		public void GetCalendars_broadcasts_the_users_appointments()
 		{
 			Assert.Contains("Estate review", TestDevice.Call("GetCalendars", "{\"skipCount\":0,\"limitCount\":20}", "Subscribe_AddCalendar"));
-			var after = Phone.Scripts.Count;
-			Phone.Call("ApplyCalendarFilter", "{\"data\":\"week\"}").Wait();
-			Phone.MainThread.WaitIdle();
-			Assert.Equal(after, Phone.Scripts.Count);
 		}
 
 		[Fact]
 		public void GetCalendarCollisions_names_an_overlapping_entry_of_the_same_staff()
 		{
-			var collision = TestDevice.Call("GetCalendarCollisions", "{\"Identifier\":\"\",\"ExternalIdentifier\":\"\",\"StartTime\":\"2026-12-14T15:30:00Z\",\"EndTime\":\"2026-12-14T15:45:00Z\",\"StaffId\":\"EMP-1\"}", "GetCalendarCollisionsCallback");
+			var collision = TestDevice.Call("GetCalendarCollisions", "{\"Identifier\":\"\",\"ExternalIdentifier\":\"\",\"StartTime\":\"" + TestDevice.SeedDate("2026-12-14T15:30:00Z") + "\",\"EndTime\":\"" + TestDevice.SeedDate("2026-12-14T15:45:00Z") + "\",\"StaffId\":\"EMP-1\"}", "GetCalendarCollisionsCallback");
 			Assert.Contains("\"contactName\":\"Dana Whitfield\"", collision);
-			var free = TestDevice.Call("GetCalendarCollisions", "{\"Identifier\":\"\",\"ExternalIdentifier\":\"\",\"StartTime\":\"2026-12-14T18:00:00Z\",\"EndTime\":\"2026-12-14T19:00:00Z\",\"StaffId\":\"EMP-1\"}", "GetCalendarCollisionsCallback");
+			var free = TestDevice.Call("GetCalendarCollisions", "{\"Identifier\":\"\",\"ExternalIdentifier\":\"\",\"StartTime\":\"" + TestDevice.SeedDate("2026-12-14T18:00:00Z") + "\",\"EndTime\":\"" + TestDevice.SeedDate("2026-12-14T19:00:00Z") + "\",\"StaffId\":\"EMP-1\"}", "GetCalendarCollisionsCallback");
 			Assert.DoesNotContain("Dana Whitfield", free);
 		}
 

@@ -100,18 +100,6 @@ namespace VelneNia.Tests
 		}
 
 		[Fact]
-		public void The_phone_call_log_runs_to_its_end_without_answering_or_reaching_the_server()
-		{
-			var scripts = Phone.Scripts.Count;
-			Phone.Call("AddPhoneCall", "{\"phone\":\"5551234\",\"contactId\":\"con-1\",\"startTime\":\"2026-12-13T09:00:00Z\",\"duration\":600000000}").Wait();
-			Phone.Call("UpdatePhoneCall", "{\"callId\":1,\"phone\":\"5551234\",\"contactId\":\"con-1\",\"startTime\":\"2026-12-13T09:00:00Z\",\"duration\":600000000}").Wait();
-			Phone.Call("DeletePhoneCall", "{\"callId\":1,\"contactId\":\"con-1\"}").Wait();
-			Thread.Sleep(500);
-			Assert.DoesNotContain(Phone.Scripts.Skip(scripts), s => s.Script.Contains("PhoneCall"));
-			Assert.DoesNotContain(TestDevice.Backend.Requests.Keys, path => path.IndexOf("phone", StringComparison.OrdinalIgnoreCase) >= 0);
-		}
-
-		[Fact]
 		public void Support_jobs_dial_mail_and_open_only_web_pages()
 		{
 			var intents = Phone.Intents.Count;

@@ -32,6 +32,14 @@ namespace VelneNia.Tests
 
 		public static string DataFolder => Environment.GetEnvironmentVariable("HOME");
 
+		/// <summary>A time near the seed's data (seed.json's month, 2026-12), moved as the backend moves the seed: by the whole months to the current month.</summary>
+		public static string SeedDate(string date)
+		{
+			var now = DateTime.UtcNow;
+			var months = (now.Year - 2026) * 12 + now.Month - 12;
+			return DateTime.Parse(date, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.AdjustToUniversal).AddMonths(months).ToString("yyyy-MM-ddTHH:mm:ssZ");
+		}
+
 		public static void Start() { _ = Launched.Value; }
 
 		// The synchronizer is internal to the app; its state is read as the app holds it.
