@@ -4,8 +4,8 @@
 // `alarms` (the alarm clock reaches the set alarms), `camera FILE` (the camera app returns that
 // picture), `camera cancel`, `wait N` (seconds), `quit`.
 // Everything the app shows (page scripts with their payloads decoded, alerts, intents, opened
-// URIs, the web view shown or hidden) is printed. Options: --data DIR (the app's data folder, kept between runs), --fresh
-// (start with an empty data folder).
+// URIs, the web view shown or hidden) is printed. Options: --data DIR (the app's data folder,
+// kept between runs), --fresh (start with an empty data folder).
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -64,7 +64,8 @@ namespace Backend
 			// The seed's dates are written for its month; they move by the whole months from there to
 			// the current month, so the firm's windows around today keep holding them.
 			var seedMonth = DateTime.ParseExact((string)seed["month"], "yyyy-MM", CultureInfo.InvariantCulture);
-			var months = (DateTime.UtcNow.Year - seedMonth.Year) * 12 + DateTime.UtcNow.Month - seedMonth.Month;
+			var today = DateTime.UtcNow;
+			var months = (today.Year - seedMonth.Year) * 12 + today.Month - seedMonth.Month;
 			foreach (var date in seed.Descendants().OfType<JValue>().Where(v => v.Type == JTokenType.Date).ToList())
 				date.Value = ((DateTime)date.Value).AddMonths(months);
 			foreach (var kind in _kinds.Values.Distinct())
