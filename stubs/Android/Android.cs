@@ -49,12 +49,12 @@ namespace Android.OS
 {
 	public class Bundle : Java.Lang.Object { }
 
-	public enum BuildVersionCodes { Tiramisu = 33 }
+	public enum BuildVersionCodes { O = 26, Tiramisu = 33 }
 
-	/// <summary>The stand-in device's build: a real (non-emulator) device on API 33.</summary>
+	/// <summary>The stand-in device's build: a real (non-emulator) device on API 33, where the serial is hidden from apps.</summary>
 	public static class Build
 	{
-		public static string Serial { get; set; } = ReadMachineId();
+		public static string Serial { get; set; } = "unknown";
 		public static string Model { get; set; } = "StandIn Phone";
 		public static string Fingerprint { get; set; } = "standin/phone/phone:13/TQ3A.230901.001/1:user/release-keys";
 
@@ -63,11 +63,25 @@ namespace Android.OS
 			public static string Release { get; set; } = "13";
 			public static BuildVersionCodes SdkInt { get; set; } = BuildVersionCodes.Tiramisu;
 		}
+	}
+}
 
-		static string ReadMachineId()
+namespace Android.Provider
+{
+	public static class Settings
+	{
+		/// <summary>The device's secure settings; the stand-in holds only the Android id, this machine's id.</summary>
+		public static class Secure
 		{
-			try { return System.IO.File.ReadAllText("/etc/machine-id").Trim(); }
-			catch (Exception) { return "unknown"; }
+			public const string AndroidId = "android_id";
+
+			public static string GetString(Android.Content.ContentResolver resolver, string name) => name == AndroidId ? ReadMachineId() : null;
+
+			static string ReadMachineId()
+			{
+				try { return System.IO.File.ReadAllText("/etc/machine-id").Trim(); }
+				catch (Exception) { return null; }
+			}
 		}
 	}
 }
@@ -337,11 +351,15 @@ namespace Android.Content
 
 		public virtual Android.Content.PM.PackageManager PackageManager { get; } = new Android.Content.PM.PackageManager();
 
+		public virtual ContentResolver ContentResolver { get; } = new ContentResolver();
+
 		/// <summary>Hands the intent to the device, which records it; an action no app handles throws.</summary>
 		public virtual void StartActivity(Intent intent) => Phone.StartActivity(intent);
 
 		public virtual Java.Lang.Object GetSystemService(string name) => Phone.GetSystemService(name);
 	}
+
+	public class ContentResolver : Java.Lang.Object { }
 
 	public class ContextWrapper : Context
 	{

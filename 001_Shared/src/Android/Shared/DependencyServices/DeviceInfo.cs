@@ -14,6 +14,10 @@ namespace Android.Shared.DependencyServices
         {
             get
             {
+                if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.O)
+                {
+                    return Android.Provider.Settings.Secure.GetString(Android.App.Application.Context.ContentResolver, Android.Provider.Settings.Secure.AndroidId);
+                }
                 return Android.OS.Build.Serial;
             }
         }
