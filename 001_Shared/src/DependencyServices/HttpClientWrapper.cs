@@ -117,13 +117,11 @@ namespace Shared.DependencyServices
 						{
 							int bytesRead = 0;
 							byte[] buffer = new byte[1024];
-							// The loop reads until ContentLength bytes have been counted. When
-							// ContentLength is -1 (length unknown), the loop never runs and the
-							// result is an empty string. If the stream ends early, Read returns 0
-							// and the loop never exits.
-							while (bytesRead < httpWebResponse.ContentLength)
+							// The loop reads until the stream reports its end, so a missing or
+							// wrong ContentLength does not affect the result.
+							int read;
+							while ((read = resultStream.Read(buffer, 0, buffer.Length)) > 0)
 							{
-								int read = resultStream.Read(buffer, 0, buffer.Length);
 								memoryStream.Write(buffer, 0, read);    // Add response bytes to memory buffer
 								bytesRead += read;
 							}
