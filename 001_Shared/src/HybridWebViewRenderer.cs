@@ -40,7 +40,9 @@ namespace Shared
             if (Control == null)
             {
                 var webview = new IonicWebview(Forms.Context);
+#if DEBUG
                 Android.Webkit.WebView.SetWebContentsDebuggingEnabled(true);
+#endif
                 webview.Settings.JavaScriptEnabled = true;
                 webview.Settings.AllowFileAccessFromFileURLs = true;
                 webview.Settings.AllowContentAccess = true;
@@ -108,15 +110,15 @@ namespace Shared
 
         /// <summary>
         /// Defines a global script function for each action, and each function forwards its data to
-        /// the bridge method of the same name. The map is filled once, so a later page load returns
-        /// early here and defines no functions again.
+        /// the bridge method of the same name. The map is rebuilt on each call, so every page load
+        /// defines the functions again.
         /// </summary>
         public void RegisterAllRoles()
         {
-            // Without this guard, a second page load would add duplicate keys, and Dictionary.Add
-            // would throw.
+            // The map is cleared first, since a second page load would otherwise add duplicate
+            // keys, and Dictionary.Add would throw.
             if (ActionRoles.Count > 0)
-                return;
+                ActionRoles.Clear();
 
             /* native utility */
             ActionRoles.Add("Nav:PutAppInBackground", "PutAppInBackground");
