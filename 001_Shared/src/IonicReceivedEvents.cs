@@ -43,7 +43,7 @@ namespace Shared
         public void InvokeNativeBackButton(string json)
         {
             var mySharedActivity = (MainActivity)Forms.Context;
-            mySharedActivity.OnBackPressed();
+            Device.BeginInvokeOnMainThread(() => mySharedActivity.OnBackPressed());
         }
 
         [JavascriptInterface]
@@ -96,7 +96,7 @@ namespace Shared
                     // Auto-login succeeds only when the stored username matches exactly
                     // (ordinal-sensitive compare) and the logged-in flag is exactly "YES";
                     // otherwise the page is told it is ready but not logged in.
-                    if (email.CompareTo(sp.ParameterValue) == 0 && loggedIn.ParameterValue == "YES")
+                    if (email.CompareTo(sp?.ParameterValue) == 0 && loggedIn?.ParameterValue == "YES")
                     {
                         IonicCallback.Login(true, user?.ParameterValue.ToString(), null, appOperator?.ParameterValue.ToString());
 
