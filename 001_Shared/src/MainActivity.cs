@@ -35,9 +35,9 @@ namespace Shared
         {
             base.OnCreate(bundle);
 
-            // API 19 is checked here, although SetNavigationBarColor itself exists only from API
+            // API 21 is checked here, since SetNavigationBarColor itself exists only from API
             // 21.
-            if ((int)Build.VERSION.SdkInt >= 19)
+            if ((int)Build.VERSION.SdkInt >= 21)
             {
                 Window.SetNavigationBarColor(Android.Graphics.Color.Black);
             }
