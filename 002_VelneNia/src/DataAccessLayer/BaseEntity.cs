@@ -35,13 +35,13 @@ namespace VelneNia.DataAccessLayer
 				if (_Created == null) {
 					return null;
 				} else {
-					return JsonConvert.DeserializeObject<DateTime> (_Created);
+					return JsonConvert.DeserializeObject<DateTime?> (_Created);
 				}
 			}
 			set {
 				// Setting null stores the JSON text "null", not a database null, so the getter's
-				// null check does not catch it and deserializing that text as a non-nullable
-				// DateTime fails.
+				// null check does not catch it; deserializing that text as a nullable DateTime
+				// yields null.
 				_Created = JsonConvert.SerializeObject (value);
 			}
 		}
@@ -56,7 +56,7 @@ namespace VelneNia.DataAccessLayer
 				if (_DisplayDate == null) {
 					return null;
 				} else {
-					return JsonConvert.DeserializeObject<DateTime> (_DisplayDate);
+					return JsonConvert.DeserializeObject<DateTime?> (_DisplayDate);
 				}
 			}
 			set {
@@ -81,7 +81,7 @@ namespace VelneNia.DataAccessLayer
 				if (_LastModified == null) {
 					return null;
 				} else {
-					return JsonConvert.DeserializeObject<DateTime> (_LastModified);
+					return JsonConvert.DeserializeObject<DateTime?> (_LastModified);
 				}
 			}
 			set {
