@@ -114,7 +114,7 @@ namespace VelneNia.DataAccessLayer
 				}
 				// Times round-trip through JSON text. A null value is stored as the text "null",
 				// which is not a C# null, so this getter still deserializes it.
-				return JsonConvert.DeserializeObject<DateTime>(_EndTime);
+				return JsonConvert.DeserializeObject<DateTime?>(_EndTime);
 			}
 			set
 			{
@@ -133,7 +133,7 @@ namespace VelneNia.DataAccessLayer
 				{
 					return null;
 				}
-				return JsonConvert.DeserializeObject<DateTime>(_StartTime);
+				return JsonConvert.DeserializeObject<DateTime?>(_StartTime);
 			}
 			set
 			{
@@ -890,7 +890,7 @@ namespace VelneNia.DataAccessLayer
 				// otherwise by Identifier, so it never collides with itself.
 				if (externalIdentifier != null && externalIdentifier.Length > 0)
 				{
-					storedCalendars = storedCalendars.Where(storedCalendar => !storedCalendar.ExternalIdentifier.Equals(externalIdentifier));
+					storedCalendars = storedCalendars.Where(storedCalendar => !externalIdentifier.Equals(storedCalendar.ExternalIdentifier));
 				}
 				else if (identifier != null && identifier.Length > 0) 
 				{
@@ -1069,17 +1069,17 @@ namespace VelneNia.DataAccessLayer
 				{
 					// Users and AssociatedUsers are deserialized from JSON on every access, so
 					// each Any call here parses the stored text again for every row.
-					if(!storedCalendar.Users.Any(user => user.ExternalIdentifier == currentUser))
+					if(!(storedCalendar.Users ?? new List<Employee>()).Any(user => user.ExternalIdentifier == currentUser))
 					{
-						if(!storedCalendar.Users.Any(user => userRelations.Any(group => group.RightEntityExternalIdentifier == user.ExternalIdentifier)))
+						if(!(storedCalendar.Users ?? new List<Employee>()).Any(user => userRelations.Any(group => group.RightEntityExternalIdentifier == user.ExternalIdentifier)))
 						{
-							if(!storedCalendar.Users.Any(user => userGroupRelations.Any(group => group.LeftEntityExternalIdentifier == user.ExternalIdentifier)))
+							if(!(storedCalendar.Users ?? new List<Employee>()).Any(user => userGroupRelations.Any(group => group.LeftEntityExternalIdentifier == user.ExternalIdentifier)))
 							{
-								if(!storedCalendar.AssociatedUsers.Any(associated => associated.ExternalIdentifier == currentUser))
+								if(!(storedCalendar.AssociatedUsers ?? new List<Employee>()).Any(associated => associated.ExternalIdentifier == currentUser))
 								{
-									if(!storedCalendar.AssociatedUsers.Any(associated => userRelations.Any(group => group.RightEntityExternalIdentifier == associated.ExternalIdentifier)))
+									if(!(storedCalendar.AssociatedUsers ?? new List<Employee>()).Any(associated => userRelations.Any(group => group.RightEntityExternalIdentifier == associated.ExternalIdentifier)))
 									{
-										return storedCalendar.AssociatedUsers.Any(associated => userGroupRelations.Any(group => group.LeftEntityExternalIdentifier == associated.ExternalIdentifier));
+										return (storedCalendar.AssociatedUsers ?? new List<Employee>()).Any(associated => userGroupRelations.Any(group => group.LeftEntityExternalIdentifier == associated.ExternalIdentifier));
 									}
 								}
 							}
@@ -1105,17 +1105,17 @@ namespace VelneNia.DataAccessLayer
 
 			storedCalendars = storedCalendars.Where(storedCalendar =>
 				{
-					if(!storedCalendar.Users.Any(user => user.ExternalIdentifier == CurrentUser))
+					if(!(storedCalendar.Users ?? new List<Employee>()).Any(user => user.ExternalIdentifier == CurrentUser))
 					{
-						if(!storedCalendar.Users.Any(user => userRelations.Any(group => group.RightEntityExternalIdentifier == user.ExternalIdentifier)))
+						if(!(storedCalendar.Users ?? new List<Employee>()).Any(user => userRelations.Any(group => group.RightEntityExternalIdentifier == user.ExternalIdentifier)))
 						{
-							if(!storedCalendar.Users.Any(user => userGroupRelations.Any(group => group.LeftEntityExternalIdentifier == user.ExternalIdentifier)))
+							if(!(storedCalendar.Users ?? new List<Employee>()).Any(user => userGroupRelations.Any(group => group.LeftEntityExternalIdentifier == user.ExternalIdentifier)))
 							{
-								if(!storedCalendar.AssociatedUsers.Any(associated => associated.ExternalIdentifier == CurrentUser))
+								if(!(storedCalendar.AssociatedUsers ?? new List<Employee>()).Any(associated => associated.ExternalIdentifier == CurrentUser))
 								{
-									if(!storedCalendar.AssociatedUsers.Any(associated => userRelations.Any(group => group.RightEntityExternalIdentifier == associated.ExternalIdentifier)))
+									if(!(storedCalendar.AssociatedUsers ?? new List<Employee>()).Any(associated => userRelations.Any(group => group.RightEntityExternalIdentifier == associated.ExternalIdentifier)))
 									{
-										return storedCalendar.AssociatedUsers.Any(associated => userGroupRelations.Any(group => group.LeftEntityExternalIdentifier == associated.ExternalIdentifier));
+										return (storedCalendar.AssociatedUsers ?? new List<Employee>()).Any(associated => userGroupRelations.Any(group => group.LeftEntityExternalIdentifier == associated.ExternalIdentifier));
 									}
 								}
 							}
