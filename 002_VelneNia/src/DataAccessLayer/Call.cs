@@ -41,7 +41,7 @@ namespace VelneNia.DataAccessLayer
                 // filter to run in memory after all rows are loaded.
                 calls = ((IEnumerable<Call>)Database.GetInstance().DatabaseConnection.Table<Call>()).Where(storedCall =>
                  
-                storedCall.Users.Any(user => user.ExternalIdentifier == IdentityLookup.currentUser)
+                storedCall.Users != null && storedCall.Users.Any(user => user.ExternalIdentifier == IdentityLookup.currentUser)
                 ).ToList();
 
 
@@ -62,7 +62,7 @@ namespace VelneNia.DataAccessLayer
 
                 calls = ((IEnumerable<Call>)Database.GetInstance().DatabaseConnection.Table<Call>()).Where(storedCall =>
 
-                storedCall.Users.Any(user => user.ExternalIdentifier == IdentityLookup.currentUser)
+                storedCall.Users != null && storedCall.Users.Any(user => user.ExternalIdentifier == IdentityLookup.currentUser)
                 ).Skip(SkipCount).Take(LimitCount).ToList();
 
 
@@ -587,7 +587,7 @@ namespace VelneNia.DataAccessLayer
                         contacts = call.Contacts.Where(item => item.ExternalIdentifier == null || item.ExternalIdentifier == "").ToList();
                     }
                     // If ExternalId is set for all of the linked objects, then export it
-                    if (matters.Count == 0 && contacts.Count == 0)
+                    if (call != null && matters.Count == 0 && contacts.Count == 0)
                     {
                         // Persists the refreshed link identifiers so later reads see them without
                         // a fresh lookup.
@@ -633,7 +633,7 @@ namespace VelneNia.DataAccessLayer
                         contacts = call.Contacts.Where(item=> item.ExternalIdentifier == null || item.ExternalIdentifier == "").ToList();
                     }
                     // If ExternalId is set for all of the linked objects, then export it
-                    if (matters.Count == 0 && contacts.Count == 0)
+                    if (call != null && matters.Count == 0 && contacts.Count == 0)
                     {
                         UpdateCall(call);
                         savedCalls.Add(call);
@@ -804,7 +804,7 @@ namespace VelneNia.DataAccessLayer
                     return null;
                 }
 
-                return JsonConvert.DeserializeObject<DateTime>(_CallDateTime);
+                return JsonConvert.DeserializeObject<DateTime?>(_CallDateTime);
             }
             set
             {
@@ -839,7 +839,7 @@ namespace VelneNia.DataAccessLayer
                     return null;
                 }
 
-                return JsonConvert.DeserializeObject<DateTime>(_DueDateTime);
+                return JsonConvert.DeserializeObject<DateTime?>(_DueDateTime);
             }
             set
             {
@@ -874,7 +874,7 @@ namespace VelneNia.DataAccessLayer
                     return null;
                 }
 
-                return JsonConvert.DeserializeObject<DateTime>(_CompletedDate);
+                return JsonConvert.DeserializeObject<DateTime?>(_CompletedDate);
             }
             set
             {
