@@ -190,7 +190,7 @@ namespace VelneNia.DataAccessLayer
 
             lock (Database.GetInstance().DatabaseLock)
             {
-                storedContacts = Database.GetInstance().DatabaseConnection.Table<Contact>().ToList();
+                storedContacts = Database.GetInstance().DatabaseConnection.Table<Contact>().Where(item => item.ExternalIdentifier == null).ToList();
             }
             return storedContacts;
         }
