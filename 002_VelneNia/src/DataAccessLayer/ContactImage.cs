@@ -101,6 +101,7 @@ namespace VelneNia.DataAccessLayer
             }
             else
             {
+                contactImage.Identifier = storedContactImage.Identifier;
                 UpdateContactImage(contactImage);
             }
         }
