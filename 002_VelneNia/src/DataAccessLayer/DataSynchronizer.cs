@@ -1197,9 +1197,13 @@ namespace VelneNia.DataAccessLayer
                         switch (workLogItem.TaskName)
                         {
                             case OperationActions.Delete:
-                                // No pending-delete check here. The lookup assumes the contact
-                                // still exists locally.
-                                EntityMobileDelta.DeleteEntityMobileDeltaWithIdentifier(Contact.GetContactWithExternalIdentifier(workLogItem.ExternalIdentifier).Identifier);
+                                // No pending-delete check here. The queue entry is dropped only
+                                // when the contact still exists locally.
+                                Contact deniedContact = Contact.GetContactWithExternalIdentifier(workLogItem.ExternalIdentifier);
+                                if (deniedContact != null)
+                                {
+                                    EntityMobileDelta.DeleteEntityMobileDeltaWithIdentifier(deniedContact.Identifier);
+                                }
                                 break;
                             default:
                                 EntityMobileDelta.DeleteEntityMobileDeltaWithIdentifier(workLogItem.Identifier);
@@ -1645,7 +1649,11 @@ namespace VelneNia.DataAccessLayer
                         switch (workLogItem.TaskName)
                         {
                             case OperationActions.Delete:
-                                EntityMobileDelta.DeleteEntityMobileDeltaWithIdentifier(Calendar.GetCalendarWithExternalIdentifier(workLogItem.ExternalIdentifier).Identifier);
+                                Calendar deniedCalendar = Calendar.GetCalendarWithExternalIdentifier(workLogItem.ExternalIdentifier);
+                                if (deniedCalendar != null)
+                                {
+                                    EntityMobileDelta.DeleteEntityMobileDeltaWithIdentifier(deniedCalendar.Identifier);
+                                }
                                 break;
                             default:
                                 EntityMobileDelta.DeleteEntityMobileDeltaWithIdentifier(workLogItem.Identifier);
