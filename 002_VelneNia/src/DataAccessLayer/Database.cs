@@ -328,7 +328,7 @@ namespace VelneNia.DataAccessLayer
 				// indexing throws, the error is logged and no migration runs.
 				string[] versionNoSplit = System.Text.RegularExpressions.Regex.Split(DependencyService.Get<IDeviceInfo>().ApplicationVersion, "[.]+");;
 
-				if(!versionNoSplit[3].Contains(databaseVersion.ToString())) {
+				if(versionNoSplit[3] != databaseVersion.ToString()) {
 					MigrateDatabaseStructure();
 					databaseVersion = Database.GetInstance().DatabaseConnection.ExecuteScalar<int>("PRAGMA user_version =" + versionNoSplit[3]);
 				}
