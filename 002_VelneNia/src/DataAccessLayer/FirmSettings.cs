@@ -73,7 +73,9 @@ namespace VelneNia.DataAccessLayer
 
             lock (Database.GetInstance().DatabaseLock)
             {
-                Database.GetInstance().DatabaseConnection.Update(firmSettings);
+                // The table has no primary key, so the single settings row is replaced whole.
+                Database.GetInstance().DatabaseConnection.DeleteAll<FirmSettings>();
+                Database.GetInstance().DatabaseConnection.Insert(firmSettings);
             }
         }
 
