@@ -62,7 +62,7 @@ namespace VelneNia.DataAccessLayer
         public DateTime? Opened {
             get { return _opened == null
                     ? (DateTime?)DateTime.MinValue
-                    : JsonConvert.DeserializeObject<DateTime>(_opened); }
+                    : JsonConvert.DeserializeObject<DateTime?>(_opened); }
             // The value is stored as JSON text, so the column holds a quoted ISO date string
             // rather than a native SQLite date.
             set { _opened = JsonConvert.SerializeObject(value); }
@@ -74,7 +74,7 @@ namespace VelneNia.DataAccessLayer
         public DateTime? Closed {
             get { return _closed == null
                     ? (DateTime?)DateTime.MinValue
-                    : JsonConvert.DeserializeObject<DateTime>(_closed); }
+                    : JsonConvert.DeserializeObject<DateTime?>(_closed); }
             set { _closed = JsonConvert.SerializeObject(value); }
         }
 
