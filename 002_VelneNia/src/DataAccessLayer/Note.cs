@@ -39,8 +39,8 @@ namespace VelneNia.DataAccessLayer
         {
 			List<Note> notes = new List<Note> ();
             lock (Database.GetInstance ().DatabaseLock) {
-				notes = Database.GetInstance().DatabaseConnection.Table<Note>().Where (storedNote => 
-							storedNote.Users.Any(user => user.ExternalIdentifier == IdentityLookup.currentUser)).ToList();
+				notes = Database.GetInstance().DatabaseConnection.Table<Note>().ToList().Where (storedNote => 
+							storedNote.Users != null && storedNote.Users.Any(user => user.ExternalIdentifier == IdentityLookup.currentUser)).ToList();
 			}
             return notes;
         }
@@ -102,8 +102,8 @@ namespace VelneNia.DataAccessLayer
             List<Note> notes = new List<Note>();
             lock (Database.GetInstance().DatabaseLock)
             {
-                notes = Database.GetInstance().DatabaseConnection.Table<Note>().Where(storedNote =>
-                    storedNote.Users.Any(user => user.ExternalIdentifier == IdentityLookup.currentUser)).Skip(SkipCount).Take(LimitCount).ToList();
+                notes = Database.GetInstance().DatabaseConnection.Table<Note>().ToList().Where(storedNote =>
+                    storedNote.Users != null && storedNote.Users.Any(user => user.ExternalIdentifier == IdentityLookup.currentUser)).Skip(SkipCount).Take(LimitCount).ToList();
             }
             return notes;
         }
@@ -569,7 +569,7 @@ namespace VelneNia.DataAccessLayer
 						missingExternalIdentifierContacts = item.Contacts.Where(it => it.ExternalIdentifier == null || it.ExternalIdentifier == "").ToList();
                     }
 
-                    if (missingExternalIdentifierMatters.Count == 0 && missingExternalIdentifierContacts.Count == 0)
+                    if (item != null && missingExternalIdentifierMatters.Count == 0 && missingExternalIdentifierContacts.Count == 0)
                     {
                         // Writes the filled-in server ids back to the stored note before it is
                         // returned for upload.
@@ -626,7 +626,7 @@ namespace VelneNia.DataAccessLayer
                         missingExternalIdentifierContacts = item.Contacts.Where(it => it.ExternalIdentifier == null || it.ExternalIdentifier == "").ToList();
                     }
 
-                    if (missingExternalIdentifierMatters.Count == 0 && missingExternalIdentifierContacts.Count == 0)
+                    if (item != null && missingExternalIdentifierMatters.Count == 0 && missingExternalIdentifierContacts.Count == 0)
                     {
                         Note.UpdateNote(item);
                         notes.Add(item);
