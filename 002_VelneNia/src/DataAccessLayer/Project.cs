@@ -442,10 +442,17 @@ namespace VelneNia.DataAccessLayer
 			{
 				foreach (var relation in relations)
 				{
-					// This throws if a relation has no RightEntityIdentifier. Unlike
-					// GetProjectsWithRelations, the external identifier and deleted deltas are not
-					// consulted here.
-					Project project = GetProjectWithIdentifier(relation.RightEntityIdentifier);
+					// The local identifier is used when present, otherwise the external identifier.
+					// Unlike GetProjectsWithRelations, deleted deltas are not consulted here.
+					Project project = null;
+					if (relation.RightEntityIdentifier != null)
+					{
+						project = GetProjectWithIdentifier(relation.RightEntityIdentifier);
+					}
+					else if (relation.RightEntityExternalIdentifier != null)
+					{
+						project = GetProjectWithExternalIdentifier(relation.RightEntityExternalIdentifier);
+					}
 
 					if (project != null)
 					{
