@@ -320,7 +320,7 @@ namespace VelneNia.DataAccessLayer
 		// Method for string representation of entity
 		public override string ToString ()
 		{
-			return string.Format ("Session parameter | Name: {0} | Value: {1}", ParameterName, ParameterValue);
+			return string.Format ("Session parameter | Name: {0} | Value: {1}", ParameterName, ParameterName == SESSION_ACCESS_TOKEN ? "***" : ParameterValue);
 		}
 	}
 }
