@@ -13,7 +13,7 @@ namespace VelneNia.DataAccessLayer
 
 		/// <summary>
 		/// Stored as a JSON string like the BaseEntity dates; assigning null writes the text
-		/// "null", which the getter cannot read back.
+		/// "null", which the getter reads back as null.
 		/// </summary>
 		[JsonIgnore]
 		public string _Start { get; set; }
@@ -23,7 +23,7 @@ namespace VelneNia.DataAccessLayer
 				if (_Start == null) {
 					return null;
 				} else {
-					return JsonConvert.DeserializeObject<DateTime> (_Start);
+					return JsonConvert.DeserializeObject<DateTime?> (_Start);
 				}
 			}
 			set{
