@@ -488,7 +488,7 @@ namespace VelneNia.DataAccessLayer
                         contacts = timecard.Contacts.Where (item => item.ExternalIdentifier == null || item.ExternalIdentifier == "").ToList ();
                     }
 
-                    if (matters.Count == 0 && contacts.Count == 0) {
+                    if (timecard != null && matters.Count == 0 && contacts.Count == 0) {
                         // Saves the refreshed external identifiers so the next pass does not need
                         // to look them up again.
                         UpdateTimeCard (timecard);
@@ -550,7 +550,7 @@ namespace VelneNia.DataAccessLayer
                         contacts = timecard.Contacts.Where (item => item.ExternalIdentifier == null || item.ExternalIdentifier == "").ToList ();
                     }
 
-                    if (matters.Count == 0 && contacts.Count == 0) {
+                    if (timecard != null && matters.Count == 0 && contacts.Count == 0) {
                         UpdateTimeCard (timecard);
                         timecardUpdated.Add (timecard);
                     }
@@ -774,7 +774,7 @@ namespace VelneNia.DataAccessLayer
             get {
                 if (_Date == null)
                     return null;
-                return JsonConvert.DeserializeObject<DateTime> (_Date);
+                return JsonConvert.DeserializeObject<DateTime?> (_Date);
             }
             set {
                 _Date = JsonConvert.SerializeObject (value);
@@ -789,7 +789,7 @@ namespace VelneNia.DataAccessLayer
             get {
                 if (_StartTime == null)
                     return null;
-                return JsonConvert.DeserializeObject<DateTime> (_StartTime);
+                return JsonConvert.DeserializeObject<DateTime?> (_StartTime);
             }
             set {
                 _StartTime = JsonConvert.SerializeObject (value);
@@ -804,7 +804,7 @@ namespace VelneNia.DataAccessLayer
             get {
                 if (_EndTime == null)
                     return null;
-                return JsonConvert.DeserializeObject<DateTime> (_EndTime);
+                return JsonConvert.DeserializeObject<DateTime?> (_EndTime);
             }
             set {
                 _EndTime = JsonConvert.SerializeObject (value);
