@@ -177,7 +177,11 @@ namespace VelneNia.DataAccessLayer
             else
             {
                 // Update matches on the object's own key, not on the outside code used for the
-                // lookup above.
+                // lookup above, so a missing key is taken from the stored row.
+                if (externalTypes.Identifier == null)
+                {
+                    externalTypes.Identifier = existingexternalTypes.Identifier;
+                }
                 UpdateExternalType(externalTypes);
             }
         }
