@@ -621,7 +621,7 @@ namespace VelneNia.IonicRelated
 								Dictionary<String, String> intermediateObj = new Dictionary<String, String>();
 								intermediateObj.Add("results", JsonConvert.SerializeObject(temp));
 								intermediateObj.Add("finished", false.ToString());
-								intermediateObj.Add("responseType", "Subscribe_CalendarsDelta");
+								intermediateObj.Add("responseType", "Subscribe_EmployeesDelta");
 								intermediateObj.Add("listType", "AddedEmployees");    // add type of record in delta
 								String json = JsonConvert.SerializeObject(intermediateObj);
 								//Convert to Base64 for easy transport
@@ -1341,7 +1341,7 @@ namespace VelneNia.IonicRelated
                                 intermediateObj.Add("results", JsonConvert.SerializeObject(temp));
                                 intermediateObj.Add("finished", false.ToString());
                                 intermediateObj.Add("responseType", "Subscribe_MattersDelta");
-                                intermediateObj.Add("listType", "AddedCalls");    // add type of record in delta
+                                intermediateObj.Add("listType", "AddedMatters");    // add type of record in delta
                                 String json = JsonConvert.SerializeObject(intermediateObj);
                                 //Convert to Base64 for easy transport
                                 string resultToSendBase64 = Convert.ToBase64String(Encoding.UTF8.GetBytes(json));
@@ -1369,7 +1369,7 @@ namespace VelneNia.IonicRelated
                                 intermediateObj.Add("results", JsonConvert.SerializeObject(temp));
                                 intermediateObj.Add("finished", false.ToString());
                                 intermediateObj.Add("responseType", "Subscribe_MattersDelta");
-                                intermediateObj.Add("listType", "UpdatedCalls");    // add type of record in delta
+                                intermediateObj.Add("listType", "UpdatedMatters");    // add type of record in delta
                                 String json = JsonConvert.SerializeObject(intermediateObj);
                                 //Convert to Base64 for easy transport
                                 string resultToSendBase64 = Convert.ToBase64String(Encoding.UTF8.GetBytes(json));
@@ -1397,7 +1397,7 @@ namespace VelneNia.IonicRelated
                                 intermediateObj.Add("results", JsonConvert.SerializeObject(temp));
                                 intermediateObj.Add("finished", false.ToString());
                                 intermediateObj.Add("responseType", "Subscribe_MattersDelta");
-                                intermediateObj.Add("listType", "DeletedCallIds");    // add type of record in delta
+                                intermediateObj.Add("listType", "DeletedMatterIds");    // add type of record in delta
                                 String json = JsonConvert.SerializeObject(intermediateObj);
                                 //Convert to Base64 for easy transport
                                 string resultToSendBase64 = Convert.ToBase64String(Encoding.UTF8.GetBytes(json));
