@@ -38,10 +38,11 @@ namespace VelneNia.Utilities
 		/// <param name="delayInMilliseconds">Delay.</param>
 		public static void ExecuteOnMainThreadWithDelay(Action action, int delayInMilliseconds = 0)
 		{
-			// The wait happens on the calling thread, so calling this from the UI thread freezes
-			// the UI for the whole delay before the action is even queued.
+			// The wait happens off the calling thread, so the UI keeps drawing during the delay
+			// before the action is queued.
 			if (0 < delayInMilliseconds) {
-				SpinWait.SpinUntil(() => false, delayInMilliseconds);
+				Task.Delay(delayInMilliseconds).ContinueWith(t => Device.BeginInvokeOnMainThread(action));
+				return;
 			}
 			Device.BeginInvokeOnMainThread(action);
 		}
