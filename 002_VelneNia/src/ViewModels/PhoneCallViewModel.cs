@@ -57,10 +57,10 @@ namespace VelneNia.ViewModels
                 }
                 catch (Exception exception)
                 {
-                    // Exceptions are logged and swallowed, so the callback is not raised when the
-                    // backend call throws. The category text is shared with the other methods
-                    // here.
+                    // Exceptions are logged and reported to the callback as a failure. The
+                    // category text is shared with the other methods here.
                     Logger.LogErrorMessage("Login view model", exception.Message, exception);
+                    IonicCallback.PhoneCallAdded(false, (int) default(BackendErrorCode), AppLexicon.GetCaption(AppCaptionId.PHONE_CALL_ERROR_UNKNOWN));
                 }
             };
 
@@ -108,6 +108,7 @@ namespace VelneNia.ViewModels
                 catch (Exception exception)
                 {
                     Logger.LogErrorMessage("Login view model", exception.Message, exception);
+                    IonicCallback.PhoneCallUpdated(false, (int)default(BackendErrorCode), AppLexicon.GetCaption(AppCaptionId.PHONE_CALL_ERROR_UNKNOWN));
                 }
             };
 
@@ -150,6 +151,7 @@ namespace VelneNia.ViewModels
                 catch (Exception exception)
                 {
                     Logger.LogErrorMessage("Login view model", exception.Message, exception);
+                    IonicCallback.PhoneCallDeleted(false, (int)default(BackendErrorCode), AppLexicon.GetCaption(AppCaptionId.PHONE_CALL_ERROR_UNKNOWN));
                 }
             };
 
