@@ -46,7 +46,7 @@ namespace VelneNia.DataAccessLayer
                 // Users is JSON stored in a text column, so the filter cannot run in SQL;
                 // AsEnumerable loads every row and filters in memory.
                 todos = Database.GetInstance().DatabaseConnection.Table<ToDos>().AsEnumerable()
-                    .Where(storedTodo => storedTodo.Users.Any(user => user.ExternalIdentifier == IdentityLookup.currentUser ||
+                    .Where(storedTodo => storedTodo.Users != null && storedTodo.Users.Any(user => user.ExternalIdentifier == IdentityLookup.currentUser ||
                             userGroupRelations.Any(group => group.LeftEntityExternalIdentifier == user.ExternalIdentifier))).ToList();
                 StringUtils.PreFillInformation(todos);
             }
@@ -61,7 +61,7 @@ namespace VelneNia.DataAccessLayer
                 // Unlike GetToDos this checks only direct assignment, not group membership, and
                 // pages after filtering so Skip and Take count matching to-dos only.
                 todos = Database.GetInstance().DatabaseConnection.Table<ToDos>().AsEnumerable()
-                    .Where(storedTodo => storedTodo.Users.Any(user => user.ExternalIdentifier == IdentityLookup.currentUser)).Skip(SkipCount).Take(LimitCount).ToList();
+                    .Where(storedTodo => storedTodo.Users != null && storedTodo.Users.Any(user => user.ExternalIdentifier == IdentityLookup.currentUser)).Skip(SkipCount).Take(LimitCount).ToList();
             }
             StringUtils.PreFillInformation(todos);
             return todos;
@@ -749,12 +749,12 @@ namespace VelneNia.DataAccessLayer
         [Ignore]
         public DateTime? DueDateTime {
             get {
-                // Once set, even to null, the text holds serialized JSON, so null is returned only
-                // while the column itself is null.
+                // Once set, even to null, the text holds serialized JSON; the text "null" reads
+                // back as null too.
                 if (_DueDateTime == null) {
                     return null;
                 }
-                return JsonConvert.DeserializeObject<DateTime>(_DueDateTime);
+                return JsonConvert.DeserializeObject<DateTime?>(_DueDateTime);
             }
             set {
                 _DueDateTime = JsonConvert.SerializeObject(value);
@@ -778,7 +778,7 @@ namespace VelneNia.DataAccessLayer
                 if (_CompletedDate == null) {
                     return null;
                 }
-                return JsonConvert.DeserializeObject<DateTime>(_CompletedDate);
+                return JsonConvert.DeserializeObject<DateTime?>(_CompletedDate);
             }
             set {
                 _CompletedDate = JsonConvert.SerializeObject(value);
