@@ -40,6 +40,8 @@ namespace VelneNia.Tests
 		[Fact]
 		public void GetCalendars_broadcasts_the_users_appointments()
 		{
+			var id = Guid.NewGuid().ToString();
+			Ok(TestDevice.Call("AddCalendar", "{\"data\":{\"Identifier\":\"" + id + "\",\"Subject\":\"Unassigned\",\"StartTime\":\"2026-12-17T10:00:00Z\",\"EndTime\":\"2026-12-17T11:00:00Z\",\"Contacts\":[],\"Matters\":[]},\"relatedId\":\"\",\"relatedExtId\":\"\",\"relatedEntityType\":\"\"}", "AddCalendarCallback"));
 			Assert.Contains("Estate review", TestDevice.Call("GetCalendars", "{\"skipCount\":0,\"limitCount\":20}", "Subscribe_AddCalendar"));
 		}
 
@@ -50,11 +52,19 @@ namespace VelneNia.Tests
 			Assert.Contains("\"contactName\":\"Dana Whitfield\"", collision);
 			var free = TestDevice.Call("GetCalendarCollisions", "{\"Identifier\":\"\",\"ExternalIdentifier\":\"\",\"StartTime\":\"" + TestDevice.SeedDate("2026-12-14T18:00:00Z") + "\",\"EndTime\":\"" + TestDevice.SeedDate("2026-12-14T19:00:00Z") + "\",\"StaffId\":\"EMP-1\"}", "GetCalendarCollisionsCallback");
 			Assert.DoesNotContain("Dana Whitfield", free);
+			var local = Guid.NewGuid().ToString();
+			Ok(TestDevice.Call("AddCalendar", "{\"data\":" + Entity(local, "Clash", "\"StartTime\":\"" + TestDevice.SeedDate("2026-12-14T15:30:00Z") + "\",\"EndTime\":\"" + TestDevice.SeedDate("2026-12-14T16:30:00Z") + "\",") + ",\"relatedId\":\"\",\"relatedExtId\":\"\",\"relatedEntityType\":\"\"}", "AddCalendarCallback"));
+			try
+			{
+				var editing = TestDevice.Call("GetCalendarCollisions", "{\"Identifier\":\"cal-1\",\"ExternalIdentifier\":\"CAL-1\",\"StartTime\":\"" + TestDevice.SeedDate("2026-12-14T15:00:00Z") + "\",\"EndTime\":\"" + TestDevice.SeedDate("2026-12-14T16:00:00Z") + "\",\"StaffId\":\"EMP-1\"}", "GetCalendarCollisionsCallback");
+				Assert.Contains("\"contactName\":\"Evan Brooks\"", editing);
+			}
+			finally { Ok(TestDevice.Call("DeleteCalendar", "{\"data\":{\"Identifier\":\"" + local + "\",\"IsReminder\":false}}", "DeleteCalendarCallback")); }
 		}
 
 		[Theory]
-		[InlineData("Note", "note", "")]
-		[InlineData("ToDo", "todo", "\"DueDateTime\":\"2026-12-20T10:00:00Z\",")]
+		[InlineData("Note", "note", "\"DisplayDate\":null,")]
+		[InlineData("ToDo", "todo", "\"DueDateTime\":\"2026-12-20T10:00:00Z\",\"CompletedDate\":null,")]
 		[InlineData("Call", "call", "\"CallDateTime\":\"2026-12-13T09:00:00Z\",")]
 		public void Notes_todos_and_calls_are_added_edited_found_detailed_and_deleted(string kind, string key, string more)
 		{

@@ -137,6 +137,7 @@ namespace VelneNia.Tests
 			Assert.NotNull(Phone.WaitForScript(ForceLogout, after));
 			Thread.Sleep(2000);
 			Assert.Null(Contact.GetContactWithExternalIdentifier("CON-1"));
+			Assert.Contains("\"result\":\"True\",\"IsLoggedIn\":\"False\"", TestDevice.Call("IsReady", "{\"email\":\"alice\",\"autoLogIn\":\"true\"}", "IsReadyCallback"));
 			TestDevice.LogOut();
 			TestDevice.LogIn();
 		}
