@@ -40,8 +40,8 @@ namespace VelneNia.IonicRelated
                 // envelope, unlike the other Publish_ payloads.
                 string broadcastMessage = Convert.ToBase64String(Encoding.UTF8.GetBytes(deviceInfo));
 
-                string applescriptResponse = String.Format("Publish_GetDeviceInfo('USER_DATA_BODY', '{0}')", broadcastMessage);
-                GetDeviceInvoke().InvokeMethod(applescriptResponse);
+                string scriptCall = String.Format("Publish_GetDeviceInfo('USER_DATA_BODY', '{0}')", broadcastMessage);
+                GetDeviceInvoke().InvokeMethod(scriptCall);
             } );
 
 
@@ -108,8 +108,8 @@ namespace VelneNia.IonicRelated
                             string resultToSendBase64 = Convert.ToBase64String(Encoding.UTF8.GetBytes(json));
 
                             //Here is our Broadcast to send our information
-                            string applescriptResponse = String.Format("HandleBroadcastResponse('{0}')", resultToSendBase64);
-                            GetDeviceInvoke().InvokeMethod(applescriptResponse);
+                            string scriptCall = String.Format("HandleBroadcastResponse('{0}')", resultToSendBase64);
+                            GetDeviceInvoke().InvokeMethod(scriptCall);
                             counter += maxListSize;
                         }
 
@@ -140,8 +140,8 @@ namespace VelneNia.IonicRelated
                 String jsonImage = JsonConvert.SerializeObject(imaageDict);
                 string resultToSendBase64 = Convert.ToBase64String(Encoding.UTF8.GetBytes(jsonImage));
 
-                string applescriptResponse = String.Format("Publish_GetMedia('USER_DATA_BODY', '{0}')", resultToSendBase64);
-                GetDeviceInvoke().InvokeMethod(applescriptResponse);
+                string scriptCall = String.Format("Publish_GetMedia('USER_DATA_BODY', '{0}')", resultToSendBase64);
+                GetDeviceInvoke().InvokeMethod(scriptCall);
 
             } );
         }
@@ -160,8 +160,8 @@ namespace VelneNia.IonicRelated
                     string json = JsonConvert.SerializeObject(firmSetting);
                     string resultToSendBase64 = Convert.ToBase64String(Encoding.UTF8.GetBytes(json));
 
-                    string applescriptResponse = String.Format("Publish_Settings('USER_DATA_BODY', '{0}')", resultToSendBase64);
-                    GetDeviceInvoke().InvokeMethod(applescriptResponse);
+                    string scriptCall = String.Format("Publish_Settings('USER_DATA_BODY', '{0}')", resultToSendBase64);
+                    GetDeviceInvoke().InvokeMethod(scriptCall);
                 }
             } );
         }
@@ -205,8 +205,8 @@ namespace VelneNia.IonicRelated
                 // thread.
                 string resultToSendBase64 = Convert.ToBase64String(Encoding.UTF8.GetBytes("[" + json + "]"));
 
-                string applescriptResponse = String.Format("Publish_AddContact('USER_DATA_BODY', '{0}')", resultToSendBase64);
-                GetDeviceInvoke().InvokeMethod(applescriptResponse);
+                string scriptCall = String.Format("Publish_AddContact('USER_DATA_BODY', '{0}')", resultToSendBase64);
+                GetDeviceInvoke().InvokeMethod(scriptCall);
             }
         }
 
@@ -233,8 +233,8 @@ namespace VelneNia.IonicRelated
 					jsonContacts = System.Net.WebUtility.HtmlDecode(jsonContacts);
     	            string resultToSendBase64 = Convert.ToBase64String(Encoding.UTF8.GetBytes(jsonContacts));
 
-	                string applescriptResponse = String.Format("Publish_ContactsDelta('USER_DATA_BODY', '{0}')", resultToSendBase64);
-                    GetDeviceInvoke().InvokeMethod(applescriptResponse);
+	                string scriptCall = String.Format("Publish_ContactsDelta('USER_DATA_BODY', '{0}')", resultToSendBase64);
+                    GetDeviceInvoke().InvokeMethod(scriptCall);
                 }
                 else
                 {
@@ -270,8 +270,8 @@ namespace VelneNia.IonicRelated
 								string resultToSendBase64 = Convert.ToBase64String(Encoding.UTF8.GetBytes(json));
 
 								//Here is our Broadcast to send our information
-								string applescriptResponse = String.Format("HandleBroadcastResponse('{0}')", resultToSendBase64);
-								GetDeviceInvoke().InvokeMethod(applescriptResponse);
+								string scriptCall = String.Format("HandleBroadcastResponse('{0}')", resultToSendBase64);
+								GetDeviceInvoke().InvokeMethod(scriptCall);
 								counter += maxListSize;
 							}
 
@@ -298,8 +298,8 @@ namespace VelneNia.IonicRelated
 								string resultToSendBase64 = Convert.ToBase64String(Encoding.UTF8.GetBytes(json));
 
 								//Here is our Broadcast to send our information
-								string applescriptResponse = String.Format("HandleBroadcastResponse('{0}')", resultToSendBase64);
-								GetDeviceInvoke().InvokeMethod(applescriptResponse);
+								string scriptCall = String.Format("HandleBroadcastResponse('{0}')", resultToSendBase64);
+								GetDeviceInvoke().InvokeMethod(scriptCall);
 								counter += maxListSize;
 							}
 
@@ -326,8 +326,8 @@ namespace VelneNia.IonicRelated
 								string resultToSendBase64 = Convert.ToBase64String(Encoding.UTF8.GetBytes(json));
 
 								//Here is our Broadcast to send our information
-								string applescriptResponse = String.Format("HandleBroadcastResponse('{0}')", resultToSendBase64);
-								GetDeviceInvoke().InvokeMethod(applescriptResponse);
+								string scriptCall = String.Format("HandleBroadcastResponse('{0}')", resultToSendBase64);
+								GetDeviceInvoke().InvokeMethod(scriptCall);
 								counter += maxListSize;
 							}
 
@@ -337,15 +337,15 @@ namespace VelneNia.IonicRelated
 						// The closing page carries an empty results array and finished True. It
 						// has no listType. It is always sent once all non-empty lists are done,
 						// even when every list was empty after filtering.
-						var intermediateObj2 = new Dictionary<String, String>();
-						intermediateObj2.Add("results", JsonConvert.SerializeObject(new List<object>()));
-						intermediateObj2.Add("finished", true.ToString());
-						intermediateObj2.Add("responseType", "Subscribe_ContactsDelta");
-						var json2 = JsonConvert.SerializeObject(intermediateObj2);
-						var resultToSendBase642 = Convert.ToBase64String(Encoding.UTF8.GetBytes(json2));
+						var closingObj = new Dictionary<String, String>();
+						closingObj.Add("results", JsonConvert.SerializeObject(new List<object>()));
+						closingObj.Add("finished", true.ToString());
+						closingObj.Add("responseType", "Subscribe_ContactsDelta");
+						var closingJson = JsonConvert.SerializeObject(closingObj);
+						var closingBase64 = Convert.ToBase64String(Encoding.UTF8.GetBytes(closingJson));
 
-						var applescriptResponse2 = String.Format("HandleBroadcastResponse('{0}')", resultToSendBase642);
-						GetDeviceInvoke().InvokeMethod(applescriptResponse2);
+						var closingScriptCall = String.Format("HandleBroadcastResponse('{0}')", closingBase64);
+						GetDeviceInvoke().InvokeMethod(closingScriptCall);
 
 					});
                 }
@@ -451,8 +451,8 @@ namespace VelneNia.IonicRelated
 					string jsonCalendars = JsonConvert.SerializeObject(calendars);
 					string resultToSendBase64 = Convert.ToBase64String(Encoding.UTF8.GetBytes(jsonCalendars));
 
-					string applescriptResponse = String.Format("Publish_CalendarsDelta('USER_DATA_BODY', '{0}')", resultToSendBase64);
-					GetDeviceInvoke().InvokeMethod(applescriptResponse);
+					string scriptCall = String.Format("Publish_CalendarsDelta('USER_DATA_BODY', '{0}')", resultToSendBase64);
+					GetDeviceInvoke().InvokeMethod(scriptCall);
 				}
 				else
 				{
@@ -483,8 +483,8 @@ namespace VelneNia.IonicRelated
 								string resultToSendBase64 = Convert.ToBase64String(Encoding.UTF8.GetBytes(json));
 
 								//Here is our Broadcast to send our information
-								string applescriptResponse = String.Format("HandleBroadcastResponse('{0}')", resultToSendBase64);
-								GetDeviceInvoke().InvokeMethod(applescriptResponse);
+								string scriptCall = String.Format("HandleBroadcastResponse('{0}')", resultToSendBase64);
+								GetDeviceInvoke().InvokeMethod(scriptCall);
 								counter += maxListSize;
 							}
 
@@ -512,8 +512,8 @@ namespace VelneNia.IonicRelated
 								string resultToSendBase64 = Convert.ToBase64String(Encoding.UTF8.GetBytes(json));
 
 								//Here is our Broadcast to send our information
-								string applescriptResponse = String.Format("HandleBroadcastResponse('{0}')", resultToSendBase64);
-								GetDeviceInvoke().InvokeMethod(applescriptResponse);
+								string scriptCall = String.Format("HandleBroadcastResponse('{0}')", resultToSendBase64);
+								GetDeviceInvoke().InvokeMethod(scriptCall);
 								counter += maxListSize;
 							}
 
@@ -541,8 +541,8 @@ namespace VelneNia.IonicRelated
 								string resultToSendBase64 = Convert.ToBase64String(Encoding.UTF8.GetBytes(json));
 
 								//Here is our Broadcast to send our information
-								string applescriptResponse = String.Format("HandleBroadcastResponse('{0}')", resultToSendBase64);
-								GetDeviceInvoke().InvokeMethod(applescriptResponse);
+								string scriptCall = String.Format("HandleBroadcastResponse('{0}')", resultToSendBase64);
+								GetDeviceInvoke().InvokeMethod(scriptCall);
 								counter += maxListSize;
 							}
 
@@ -555,15 +555,15 @@ namespace VelneNia.IonicRelated
 
                         }, 1000);
 
-						var intermediateObj2 = new Dictionary<String, String>();
-						intermediateObj2.Add("results", JsonConvert.SerializeObject(new List<object>()));
-						intermediateObj2.Add("finished", true.ToString());
-						intermediateObj2.Add("responseType", "Subscribe_CalendarsDelta");
-						var json2 = JsonConvert.SerializeObject(intermediateObj2);
-						var resultToSendBase642 = Convert.ToBase64String(Encoding.UTF8.GetBytes(json2));
+						var closingObj = new Dictionary<String, String>();
+						closingObj.Add("results", JsonConvert.SerializeObject(new List<object>()));
+						closingObj.Add("finished", true.ToString());
+						closingObj.Add("responseType", "Subscribe_CalendarsDelta");
+						var closingJson = JsonConvert.SerializeObject(closingObj);
+						var closingBase64 = Convert.ToBase64String(Encoding.UTF8.GetBytes(closingJson));
 
-						var applescriptResponse2 = String.Format("HandleBroadcastResponse('{0}')", resultToSendBase642);
-						GetDeviceInvoke().InvokeMethod(applescriptResponse2);
+						var closingScriptCall = String.Format("HandleBroadcastResponse('{0}')", closingBase64);
+						GetDeviceInvoke().InvokeMethod(closingScriptCall);
 
 					});
 				}
@@ -596,8 +596,8 @@ namespace VelneNia.IonicRelated
 					string jsonEmployees = JsonConvert.SerializeObject(employees);
 					string resultToSendBase64 = Convert.ToBase64String(Encoding.UTF8.GetBytes(jsonEmployees));
 
-					string applescriptResponse = String.Format("Publish_EmployeesDelta('USER_DATA_BODY', '{0}')", resultToSendBase64);
-					GetDeviceInvoke().InvokeMethod(applescriptResponse);
+					string scriptCall = String.Format("Publish_EmployeesDelta('USER_DATA_BODY', '{0}')", resultToSendBase64);
+					GetDeviceInvoke().InvokeMethod(scriptCall);
 				}
 				else
 				{
@@ -628,8 +628,8 @@ namespace VelneNia.IonicRelated
 								string resultToSendBase64 = Convert.ToBase64String(Encoding.UTF8.GetBytes(json));
 
 								//Here is our Broadcast to send our information
-								string applescriptResponse = String.Format("HandleBroadcastResponse('{0}')", resultToSendBase64);
-								GetDeviceInvoke().InvokeMethod(applescriptResponse);
+								string scriptCall = String.Format("HandleBroadcastResponse('{0}')", resultToSendBase64);
+								GetDeviceInvoke().InvokeMethod(scriptCall);
 								counter += maxListSize;
 							}
 
@@ -657,8 +657,8 @@ namespace VelneNia.IonicRelated
 								string resultToSendBase64 = Convert.ToBase64String(Encoding.UTF8.GetBytes(json));
 
 								//Here is our Broadcast to send our information
-								string applescriptResponse = String.Format("HandleBroadcastResponse('{0}')", resultToSendBase64);
-								GetDeviceInvoke().InvokeMethod(applescriptResponse);
+								string scriptCall = String.Format("HandleBroadcastResponse('{0}')", resultToSendBase64);
+								GetDeviceInvoke().InvokeMethod(scriptCall);
 								counter += maxListSize;
 							}
 
@@ -686,23 +686,23 @@ namespace VelneNia.IonicRelated
 								string resultToSendBase64 = Convert.ToBase64String(Encoding.UTF8.GetBytes(json));
 
 								//Here is our Broadcast to send our information
-								string applescriptResponse = String.Format("HandleBroadcastResponse('{0}')", resultToSendBase64);
-								GetDeviceInvoke().InvokeMethod(applescriptResponse);
+								string scriptCall = String.Format("HandleBroadcastResponse('{0}')", resultToSendBase64);
+								GetDeviceInvoke().InvokeMethod(scriptCall);
 								counter += maxListSize;
 							}
 
 							while (!finished);
 						}
 
-						var intermediateObj2 = new Dictionary<String, String>();
-						intermediateObj2.Add("results", JsonConvert.SerializeObject(new List<object>()));
-						intermediateObj2.Add("finished", true.ToString());
-						intermediateObj2.Add("responseType", "Subscribe_EmployeesDelta");
-						var json2 = JsonConvert.SerializeObject(intermediateObj2);
-						var resultToSendBase642 = Convert.ToBase64String(Encoding.UTF8.GetBytes(json2));
+						var closingObj = new Dictionary<String, String>();
+						closingObj.Add("results", JsonConvert.SerializeObject(new List<object>()));
+						closingObj.Add("finished", true.ToString());
+						closingObj.Add("responseType", "Subscribe_EmployeesDelta");
+						var closingJson = JsonConvert.SerializeObject(closingObj);
+						var closingBase64 = Convert.ToBase64String(Encoding.UTF8.GetBytes(closingJson));
 
-						var applescriptResponse2 = String.Format("HandleBroadcastResponse('{0}')", resultToSendBase642);
-						GetDeviceInvoke().InvokeMethod(applescriptResponse2);
+						var closingScriptCall = String.Format("HandleBroadcastResponse('{0}')", closingBase64);
+						GetDeviceInvoke().InvokeMethod(closingScriptCall);
 					});
 				}
 			}
@@ -738,8 +738,8 @@ namespace VelneNia.IonicRelated
                     string jsonItems = JsonConvert.SerializeObject(timecards);
                     string resultToSendBase64 = Convert.ToBase64String(Encoding.UTF8.GetBytes(jsonItems));
 
-                    string applescriptResponse = String.Format("Publish_TimeCardsDelta('USER_DATA_BODY', '{0}')", resultToSendBase64);
-                    GetDeviceInvoke().InvokeMethod(applescriptResponse);
+                    string scriptCall = String.Format("Publish_TimeCardsDelta('USER_DATA_BODY', '{0}')", resultToSendBase64);
+                    GetDeviceInvoke().InvokeMethod(scriptCall);
                 }
                 else
                 {
@@ -770,8 +770,8 @@ namespace VelneNia.IonicRelated
                                 string resultToSendBase64 = Convert.ToBase64String(Encoding.UTF8.GetBytes(json));
 
                                 //Here is our Broadcast to send our information
-                                string applescriptResponse = String.Format("HandleBroadcastResponse('{0}')", resultToSendBase64);
-                                GetDeviceInvoke().InvokeMethod(applescriptResponse);
+                                string scriptCall = String.Format("HandleBroadcastResponse('{0}')", resultToSendBase64);
+                                GetDeviceInvoke().InvokeMethod(scriptCall);
                                 counter += maxListSize;
                             }
 
@@ -798,8 +798,8 @@ namespace VelneNia.IonicRelated
                                 string resultToSendBase64 = Convert.ToBase64String(Encoding.UTF8.GetBytes(json));
 
                                 //Here is our Broadcast to send our information
-                                string applescriptResponse = String.Format("HandleBroadcastResponse('{0}')", resultToSendBase64);
-                                GetDeviceInvoke().InvokeMethod(applescriptResponse);
+                                string scriptCall = String.Format("HandleBroadcastResponse('{0}')", resultToSendBase64);
+                                GetDeviceInvoke().InvokeMethod(scriptCall);
                                 counter += maxListSize;
                             }
 
@@ -826,23 +826,23 @@ namespace VelneNia.IonicRelated
                                 string resultToSendBase64 = Convert.ToBase64String(Encoding.UTF8.GetBytes(json));
 
                                 //Here is our Broadcast to send our information
-                                string applescriptResponse = String.Format("HandleBroadcastResponse('{0}')", resultToSendBase64);
-                                GetDeviceInvoke().InvokeMethod(applescriptResponse);
+                                string scriptCall = String.Format("HandleBroadcastResponse('{0}')", resultToSendBase64);
+                                GetDeviceInvoke().InvokeMethod(scriptCall);
                                 counter += maxListSize;
                             }
 
                             while (!finished);
                         }
 
-                        var intermediateObj2 = new Dictionary<String, String>();
-                        intermediateObj2.Add("results", JsonConvert.SerializeObject(new List<object>()));
-                        intermediateObj2.Add("finished", true.ToString());
-                        intermediateObj2.Add("responseType", "Subscribe_TimeCardsDelta");
-                        var json2 = JsonConvert.SerializeObject(intermediateObj2);
-                        var resultToSendBase642 = Convert.ToBase64String(Encoding.UTF8.GetBytes(json2));
+                        var closingObj = new Dictionary<String, String>();
+                        closingObj.Add("results", JsonConvert.SerializeObject(new List<object>()));
+                        closingObj.Add("finished", true.ToString());
+                        closingObj.Add("responseType", "Subscribe_TimeCardsDelta");
+                        var closingJson = JsonConvert.SerializeObject(closingObj);
+                        var closingBase64 = Convert.ToBase64String(Encoding.UTF8.GetBytes(closingJson));
 
-                        var applescriptResponse2 = String.Format("HandleBroadcastResponse('{0}')", resultToSendBase642);
-                        GetDeviceInvoke().InvokeMethod(applescriptResponse2);
+                        var closingScriptCall = String.Format("HandleBroadcastResponse('{0}')", closingBase64);
+                        GetDeviceInvoke().InvokeMethod(closingScriptCall);
                     });
                 }
             }
@@ -878,8 +878,8 @@ namespace VelneNia.IonicRelated
                     string jsonItems = JsonConvert.SerializeObject(todos);
                     string resultToSendBase64 = Convert.ToBase64String(Encoding.UTF8.GetBytes(jsonItems));
 
-                    string applescriptResponse = String.Format("Publish_ToDosDelta('USER_DATA_BODY', '{0}')", resultToSendBase64);
-                    GetDeviceInvoke().InvokeMethod(applescriptResponse);
+                    string scriptCall = String.Format("Publish_ToDosDelta('USER_DATA_BODY', '{0}')", resultToSendBase64);
+                    GetDeviceInvoke().InvokeMethod(scriptCall);
                 }
                 else
                 {
@@ -910,8 +910,8 @@ namespace VelneNia.IonicRelated
                                 string resultToSendBase64 = Convert.ToBase64String(Encoding.UTF8.GetBytes(json));
 
                                 //Here is our Broadcast to send our information
-                                string applescriptResponse = String.Format("HandleBroadcastResponse('{0}')", resultToSendBase64);
-                                GetDeviceInvoke().InvokeMethod(applescriptResponse);
+                                string scriptCall = String.Format("HandleBroadcastResponse('{0}')", resultToSendBase64);
+                                GetDeviceInvoke().InvokeMethod(scriptCall);
                                 counter += maxListSize;
                             }
 
@@ -938,8 +938,8 @@ namespace VelneNia.IonicRelated
                                 string resultToSendBase64 = Convert.ToBase64String(Encoding.UTF8.GetBytes(json));
 
                                 //Here is our Broadcast to send our information
-                                string applescriptResponse = String.Format("HandleBroadcastResponse('{0}')", resultToSendBase64);
-                                GetDeviceInvoke().InvokeMethod(applescriptResponse);
+                                string scriptCall = String.Format("HandleBroadcastResponse('{0}')", resultToSendBase64);
+                                GetDeviceInvoke().InvokeMethod(scriptCall);
                                 counter += maxListSize;
                             }
 
@@ -966,23 +966,23 @@ namespace VelneNia.IonicRelated
                                 string resultToSendBase64 = Convert.ToBase64String(Encoding.UTF8.GetBytes(json));
 
                                 //Here is our Broadcast to send our information
-                                string applescriptResponse = String.Format("HandleBroadcastResponse('{0}')", resultToSendBase64);
-                                GetDeviceInvoke().InvokeMethod(applescriptResponse);
+                                string scriptCall = String.Format("HandleBroadcastResponse('{0}')", resultToSendBase64);
+                                GetDeviceInvoke().InvokeMethod(scriptCall);
                                 counter += maxListSize;
                             }
 
                             while (!finished);
                         }
 
-                        var intermediateObj2 = new Dictionary<String, String>();
-                        intermediateObj2.Add("results", JsonConvert.SerializeObject(new List<object>()));
-                        intermediateObj2.Add("finished", true.ToString());
-                        intermediateObj2.Add("responseType", "Subscribe_ToDosDelta");
-                        var json2 = JsonConvert.SerializeObject(intermediateObj2);
-                        var resultToSendBase642 = Convert.ToBase64String(Encoding.UTF8.GetBytes(json2));
+                        var closingObj = new Dictionary<String, String>();
+                        closingObj.Add("results", JsonConvert.SerializeObject(new List<object>()));
+                        closingObj.Add("finished", true.ToString());
+                        closingObj.Add("responseType", "Subscribe_ToDosDelta");
+                        var closingJson = JsonConvert.SerializeObject(closingObj);
+                        var closingBase64 = Convert.ToBase64String(Encoding.UTF8.GetBytes(closingJson));
 
-                        var applescriptResponse2 = String.Format("HandleBroadcastResponse('{0}')", resultToSendBase642);
-                        GetDeviceInvoke().InvokeMethod(applescriptResponse2);
+                        var closingScriptCall = String.Format("HandleBroadcastResponse('{0}')", closingBase64);
+                        GetDeviceInvoke().InvokeMethod(closingScriptCall);
                     });
                 }
             }
@@ -1014,8 +1014,8 @@ namespace VelneNia.IonicRelated
                     string jsonItems = JsonConvert.SerializeObject(notes);
                     string resultToSendBase64 = Convert.ToBase64String(Encoding.UTF8.GetBytes(jsonItems));
 
-                    string applescriptResponse = String.Format("Publish_NotesDelta('USER_DATA_BODY', '{0}')", resultToSendBase64);
-                    GetDeviceInvoke().InvokeMethod(applescriptResponse);
+                    string scriptCall = String.Format("Publish_NotesDelta('USER_DATA_BODY', '{0}')", resultToSendBase64);
+                    GetDeviceInvoke().InvokeMethod(scriptCall);
                 }
                 else
                 {
@@ -1046,8 +1046,8 @@ namespace VelneNia.IonicRelated
                                 string resultToSendBase64 = Convert.ToBase64String(Encoding.UTF8.GetBytes(json));
 
                                 //Here is our Broadcast to send our information
-                                string applescriptResponse = String.Format("HandleBroadcastResponse('{0}')", resultToSendBase64);
-                                GetDeviceInvoke().InvokeMethod(applescriptResponse);
+                                string scriptCall = String.Format("HandleBroadcastResponse('{0}')", resultToSendBase64);
+                                GetDeviceInvoke().InvokeMethod(scriptCall);
                                 counter += maxListSize;
                             }
 
@@ -1074,8 +1074,8 @@ namespace VelneNia.IonicRelated
                                 string resultToSendBase64 = Convert.ToBase64String(Encoding.UTF8.GetBytes(json));
 
                                 //Here is our Broadcast to send our information
-                                string applescriptResponse = String.Format("HandleBroadcastResponse('{0}')", resultToSendBase64);
-                                GetDeviceInvoke().InvokeMethod(applescriptResponse);
+                                string scriptCall = String.Format("HandleBroadcastResponse('{0}')", resultToSendBase64);
+                                GetDeviceInvoke().InvokeMethod(scriptCall);
                                 counter += maxListSize;
                             }
 
@@ -1102,23 +1102,23 @@ namespace VelneNia.IonicRelated
                                 string resultToSendBase64 = Convert.ToBase64String(Encoding.UTF8.GetBytes(json));
 
                                 //Here is our Broadcast to send our information
-                                string applescriptResponse = String.Format("HandleBroadcastResponse('{0}')", resultToSendBase64);
-                                GetDeviceInvoke().InvokeMethod(applescriptResponse);
+                                string scriptCall = String.Format("HandleBroadcastResponse('{0}')", resultToSendBase64);
+                                GetDeviceInvoke().InvokeMethod(scriptCall);
                                 counter += maxListSize;
                             }
 
                             while (!finished);
                         }
 
-                        var intermediateObj2 = new Dictionary<String, String>();
-                        intermediateObj2.Add("results", JsonConvert.SerializeObject(new List<object>()));
-                        intermediateObj2.Add("finished", true.ToString());
-                        intermediateObj2.Add("responseType", "Subscribe_NotesDelta");
-                        var json2 = JsonConvert.SerializeObject(intermediateObj2);
-                        var resultToSendBase642 = Convert.ToBase64String(Encoding.UTF8.GetBytes(json2));
+                        var closingObj = new Dictionary<String, String>();
+                        closingObj.Add("results", JsonConvert.SerializeObject(new List<object>()));
+                        closingObj.Add("finished", true.ToString());
+                        closingObj.Add("responseType", "Subscribe_NotesDelta");
+                        var closingJson = JsonConvert.SerializeObject(closingObj);
+                        var closingBase64 = Convert.ToBase64String(Encoding.UTF8.GetBytes(closingJson));
 
-                        var applescriptResponse2 = String.Format("HandleBroadcastResponse('{0}')", resultToSendBase642);
-                        GetDeviceInvoke().InvokeMethod(applescriptResponse2);
+                        var closingScriptCall = String.Format("HandleBroadcastResponse('{0}')", closingBase64);
+                        GetDeviceInvoke().InvokeMethod(closingScriptCall);
                     });
                 }
             }
@@ -1150,8 +1150,8 @@ namespace VelneNia.IonicRelated
                     string jsonItems = JsonConvert.SerializeObject(calls);
                     string resultToSendBase64 = Convert.ToBase64String(Encoding.UTF8.GetBytes(jsonItems));
 
-                    string applescriptResponse = String.Format("Publish_CallsDelta('USER_DATA_BODY', '{0}')", resultToSendBase64);
-                    GetDeviceInvoke().InvokeMethod(applescriptResponse);
+                    string scriptCall = String.Format("Publish_CallsDelta('USER_DATA_BODY', '{0}')", resultToSendBase64);
+                    GetDeviceInvoke().InvokeMethod(scriptCall);
                 }
                 else
                 {
@@ -1182,8 +1182,8 @@ namespace VelneNia.IonicRelated
                                 string resultToSendBase64 = Convert.ToBase64String(Encoding.UTF8.GetBytes(json));
 
                                 //Here is our Broadcast to send our information
-                                string applescriptResponse = String.Format("HandleBroadcastResponse('{0}')", resultToSendBase64);
-                                GetDeviceInvoke().InvokeMethod(applescriptResponse);
+                                string scriptCall = String.Format("HandleBroadcastResponse('{0}')", resultToSendBase64);
+                                GetDeviceInvoke().InvokeMethod(scriptCall);
                                 counter += maxListSize;
                             }
 
@@ -1210,8 +1210,8 @@ namespace VelneNia.IonicRelated
                                 string resultToSendBase64 = Convert.ToBase64String(Encoding.UTF8.GetBytes(json));
 
                                 //Here is our Broadcast to send our information
-                                string applescriptResponse = String.Format("HandleBroadcastResponse('{0}')", resultToSendBase64);
-                                GetDeviceInvoke().InvokeMethod(applescriptResponse);
+                                string scriptCall = String.Format("HandleBroadcastResponse('{0}')", resultToSendBase64);
+                                GetDeviceInvoke().InvokeMethod(scriptCall);
                                 counter += maxListSize;
                             }
 
@@ -1238,23 +1238,23 @@ namespace VelneNia.IonicRelated
                                 string resultToSendBase64 = Convert.ToBase64String(Encoding.UTF8.GetBytes(json));
 
                                 //Here is our Broadcast to send our information
-                                string applescriptResponse = String.Format("HandleBroadcastResponse('{0}')", resultToSendBase64);
-                                GetDeviceInvoke().InvokeMethod(applescriptResponse);
+                                string scriptCall = String.Format("HandleBroadcastResponse('{0}')", resultToSendBase64);
+                                GetDeviceInvoke().InvokeMethod(scriptCall);
                                 counter += maxListSize;
                             }
 
                             while (!finished);
                         }
 
-                        var intermediateObj2 = new Dictionary<String, String>();
-                        intermediateObj2.Add("results", JsonConvert.SerializeObject(new List<object>()));
-                        intermediateObj2.Add("finished", true.ToString());
-                        intermediateObj2.Add("responseType", "Subscribe_CallsDelta");
-                        var json2 = JsonConvert.SerializeObject(intermediateObj2);
-                        var resultToSendBase642 = Convert.ToBase64String(Encoding.UTF8.GetBytes(json2));
+                        var closingObj = new Dictionary<String, String>();
+                        closingObj.Add("results", JsonConvert.SerializeObject(new List<object>()));
+                        closingObj.Add("finished", true.ToString());
+                        closingObj.Add("responseType", "Subscribe_CallsDelta");
+                        var closingJson = JsonConvert.SerializeObject(closingObj);
+                        var closingBase64 = Convert.ToBase64String(Encoding.UTF8.GetBytes(closingJson));
 
-                        var applescriptResponse2 = String.Format("HandleBroadcastResponse('{0}')", resultToSendBase642);
-                        GetDeviceInvoke().InvokeMethod(applescriptResponse2);
+                        var closingScriptCall = String.Format("HandleBroadcastResponse('{0}')", closingBase64);
+                        GetDeviceInvoke().InvokeMethod(closingScriptCall);
                     });
                 }
             }
@@ -1315,8 +1315,8 @@ namespace VelneNia.IonicRelated
                     string jsonItems = JsonConvert.SerializeObject(matters);
                     string resultToSendBase64 = Convert.ToBase64String(Encoding.UTF8.GetBytes(jsonItems));
 
-                    string applescriptResponse = String.Format("Publish_MattersDelta('USER_DATA_BODY', '{0}')", resultToSendBase64);
-                    GetDeviceInvoke().InvokeMethod(applescriptResponse);
+                    string scriptCall = String.Format("Publish_MattersDelta('USER_DATA_BODY', '{0}')", resultToSendBase64);
+                    GetDeviceInvoke().InvokeMethod(scriptCall);
                 }
                 else
                 {
@@ -1347,8 +1347,8 @@ namespace VelneNia.IonicRelated
                                 string resultToSendBase64 = Convert.ToBase64String(Encoding.UTF8.GetBytes(json));
 
                                 //Here is our Broadcast to send our information
-                                string applescriptResponse = String.Format("HandleBroadcastResponse('{0}')", resultToSendBase64);
-                                GetDeviceInvoke().InvokeMethod(applescriptResponse);
+                                string scriptCall = String.Format("HandleBroadcastResponse('{0}')", resultToSendBase64);
+                                GetDeviceInvoke().InvokeMethod(scriptCall);
                                 counter += maxListSize;
                             }
 
@@ -1375,8 +1375,8 @@ namespace VelneNia.IonicRelated
                                 string resultToSendBase64 = Convert.ToBase64String(Encoding.UTF8.GetBytes(json));
 
                                 //Here is our Broadcast to send our information
-                                string applescriptResponse = String.Format("HandleBroadcastResponse('{0}')", resultToSendBase64);
-                                GetDeviceInvoke().InvokeMethod(applescriptResponse);
+                                string scriptCall = String.Format("HandleBroadcastResponse('{0}')", resultToSendBase64);
+                                GetDeviceInvoke().InvokeMethod(scriptCall);
                                 counter += maxListSize;
                             }
 
@@ -1403,23 +1403,23 @@ namespace VelneNia.IonicRelated
                                 string resultToSendBase64 = Convert.ToBase64String(Encoding.UTF8.GetBytes(json));
 
                                 //Here is our Broadcast to send our information
-                                string applescriptResponse = String.Format("HandleBroadcastResponse('{0}')", resultToSendBase64);
-                                GetDeviceInvoke().InvokeMethod(applescriptResponse);
+                                string scriptCall = String.Format("HandleBroadcastResponse('{0}')", resultToSendBase64);
+                                GetDeviceInvoke().InvokeMethod(scriptCall);
                                 counter += maxListSize;
                             }
 
                             while (!finished);
                         }
 
-                        var intermediateObj2 = new Dictionary<String, String>();
-                        intermediateObj2.Add("results", JsonConvert.SerializeObject(new List<object>()));
-                        intermediateObj2.Add("finished", true.ToString());
-                        intermediateObj2.Add("responseType", "Subscribe_MattersDelta");
-                        var json2 = JsonConvert.SerializeObject(intermediateObj2);
-                        var resultToSendBase642 = Convert.ToBase64String(Encoding.UTF8.GetBytes(json2));
+                        var closingObj = new Dictionary<String, String>();
+                        closingObj.Add("results", JsonConvert.SerializeObject(new List<object>()));
+                        closingObj.Add("finished", true.ToString());
+                        closingObj.Add("responseType", "Subscribe_MattersDelta");
+                        var closingJson = JsonConvert.SerializeObject(closingObj);
+                        var closingBase64 = Convert.ToBase64String(Encoding.UTF8.GetBytes(closingJson));
 
-                        var applescriptResponse2 = String.Format("HandleBroadcastResponse('{0}')", resultToSendBase642);
-                        GetDeviceInvoke().InvokeMethod(applescriptResponse2);
+                        var closingScriptCall = String.Format("HandleBroadcastResponse('{0}')", closingBase64);
+                        GetDeviceInvoke().InvokeMethod(closingScriptCall);
                     });
                 }
             }
@@ -1432,8 +1432,8 @@ namespace VelneNia.IonicRelated
         public static void SyncStarted()
         {
             // No payload is sent. The call only tells the UI that a sync has begun.
-            String applescriptResponse = String.Format("Publish_SyncStarted('USER_DATA_BODY')");
-            GetDeviceInvoke().InvokeMethod(applescriptResponse);
+            String scriptCall = String.Format("Publish_SyncStarted('USER_DATA_BODY')");
+            GetDeviceInvoke().InvokeMethod(scriptCall);
         }
 
 		/// <summary>
@@ -1604,8 +1604,8 @@ namespace VelneNia.IonicRelated
             string resultToSendBase64 = Convert.ToBase64String(Encoding.UTF8.GetBytes(json));
 
             //Call Broadcast to Ionic
-            String applescriptResponse = String.Format("Publish_BackendErrorMessage('USER_DATA_BODY', '{0}')", resultToSendBase64);
-            GetDeviceInvoke().InvokeMethod(applescriptResponse);
+            String scriptCall = String.Format("Publish_BackendErrorMessage('USER_DATA_BODY', '{0}')", resultToSendBase64);
+            GetDeviceInvoke().InvokeMethod(scriptCall);
         }
 
         public static void BackendNeedToRefreshWarning()
@@ -1639,8 +1639,8 @@ namespace VelneNia.IonicRelated
             var json = JsonConvert.SerializeObject(errorHandler);
             string resultToSendBase64 = Convert.ToBase64String(Encoding.UTF8.GetBytes(json));
 
-            String applescriptResponse = String.Format("Publish_BackendErrorMessage('USER_DATA_BODY', '{0}')", resultToSendBase64);
-            GetDeviceInvoke().InvokeMethod(applescriptResponse);
+            String scriptCall = String.Format("Publish_BackendErrorMessage('USER_DATA_BODY', '{0}')", resultToSendBase64);
+            GetDeviceInvoke().InvokeMethod(scriptCall);
         }
 
         public static void BackendNeedToRefresh()
@@ -1672,8 +1672,8 @@ namespace VelneNia.IonicRelated
             var json = JsonConvert.SerializeObject(errorHandler);
             string resultToSendBase64 = Convert.ToBase64String(Encoding.UTF8.GetBytes(json));
 
-            String applescriptResponse = String.Format("Publish_BackendErrorMessage('USER_DATA_BODY', '{0}')", resultToSendBase64);
-            GetDeviceInvoke().InvokeMethod(applescriptResponse);
+            String scriptCall = String.Format("Publish_BackendErrorMessage('USER_DATA_BODY', '{0}')", resultToSendBase64);
+            GetDeviceInvoke().InvokeMethod(scriptCall);
         }
 
         public static void OfflineLogoutWarning()
@@ -1707,8 +1707,8 @@ namespace VelneNia.IonicRelated
             var json = JsonConvert.SerializeObject(errorHandler);
             string resultToSendBase64 = Convert.ToBase64String(Encoding.UTF8.GetBytes(json));
 
-            String applescriptResponse = String.Format("Publish_BackendErrorMessage('USER_DATA_BODY', '{0}')", resultToSendBase64);
-            GetDeviceInvoke().InvokeMethod(applescriptResponse);
+            String scriptCall = String.Format("Publish_BackendErrorMessage('USER_DATA_BODY', '{0}')", resultToSendBase64);
+            GetDeviceInvoke().InvokeMethod(scriptCall);
         }
 
         public static void BackendForceLogout()
@@ -1738,8 +1738,8 @@ namespace VelneNia.IonicRelated
             var json = JsonConvert.SerializeObject(errorHandler);
             string resultToSendBase64 = Convert.ToBase64String(Encoding.UTF8.GetBytes(json));
 
-            String applescriptResponse = String.Format("Publish_BackendErrorMessage('USER_DATA_BODY', '{0}')", resultToSendBase64);
-            GetDeviceInvoke().InvokeMethod(applescriptResponse);
+            String scriptCall = String.Format("Publish_BackendErrorMessage('USER_DATA_BODY', '{0}')", resultToSendBase64);
+            GetDeviceInvoke().InvokeMethod(scriptCall);
         }
 
         public static void WarningAndAction(
@@ -1782,8 +1782,8 @@ namespace VelneNia.IonicRelated
             var json = JsonConvert.SerializeObject(errorHandler);
             string resultToSendBase64 = Convert.ToBase64String(Encoding.UTF8.GetBytes(json));
 
-            String applescriptResponse = String.Format("Publish_BackendErrorMessage('USER_DATA_BODY', '{0}')", resultToSendBase64);
-            GetDeviceInvoke().InvokeMethod(applescriptResponse);
+            String scriptCall = String.Format("Publish_BackendErrorMessage('USER_DATA_BODY', '{0}')", resultToSendBase64);
+            GetDeviceInvoke().InvokeMethod(scriptCall);
         }
 
         public static void LoadingSpinner(string text, string action ="Hide")
@@ -1803,8 +1803,8 @@ namespace VelneNia.IonicRelated
             String json = JsonConvert.SerializeObject(loadingSpinner);
             string resultToSendBase64 = Convert.ToBase64String(Encoding.UTF8.GetBytes(json));
 
-            String applescriptResponse = String.Format("Publish_Loading_Spinner('USER_DATA_BODY', '{0}')", resultToSendBase64);
-            GetDeviceInvoke().InvokeMethod(applescriptResponse);
+            String scriptCall = String.Format("Publish_Loading_Spinner('USER_DATA_BODY', '{0}')", resultToSendBase64);
+            GetDeviceInvoke().InvokeMethod(scriptCall);
         }
 
         public static void NetworkConnection()
@@ -1817,8 +1817,8 @@ namespace VelneNia.IonicRelated
             String json = JsonConvert.SerializeObject(networkInformation);
             string resultToSendBase64 = Convert.ToBase64String(Encoding.UTF8.GetBytes(json));
 
-            String applescriptResponse = String.Format("Publish_NetworkConnection('USER_DATA_BODY', '{0}')", resultToSendBase64);
-            GetDeviceInvoke().InvokeMethod(applescriptResponse);
+            String scriptCall = String.Format("Publish_NetworkConnection('USER_DATA_BODY', '{0}')", resultToSendBase64);
+            GetDeviceInvoke().InvokeMethod(scriptCall);
         }
 
         public static void ExternalTypeReady()
@@ -1828,8 +1828,8 @@ namespace VelneNia.IonicRelated
             String json = JsonConvert.SerializeObject(new Dictionary<String, String>());
             string resultToSendBase64 = Convert.ToBase64String(Encoding.UTF8.GetBytes(json));
 
-            String applescriptResponse = String.Format("Publish_ExternalTypes('USER_DATA_BODY', '{0}')", resultToSendBase64);
-            GetDeviceInvoke().InvokeMethod(applescriptResponse);
+            String scriptCall = String.Format("Publish_ExternalTypes('USER_DATA_BODY', '{0}')", resultToSendBase64);
+            GetDeviceInvoke().InvokeMethod(scriptCall);
         }
     }
 }
