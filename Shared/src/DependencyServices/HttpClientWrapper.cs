@@ -115,7 +115,6 @@ namespace Shared.DependencyServices
 						using (Stream resultStream = httpWebResponse.GetResponseStream())
 						using (var memoryStream = new MemoryStream())
 						{
-							int bytesRead = 0;
 							byte[] buffer = new byte[1024];
 							// The loop reads until the stream reports its end, so a missing or
 							// wrong ContentLength does not affect the result.
@@ -123,7 +122,6 @@ namespace Shared.DependencyServices
 							while ((read = resultStream.Read(buffer, 0, buffer.Length)) > 0)
 							{
 								memoryStream.Write(buffer, 0, read);    // Add response bytes to memory buffer
-								bytesRead += read;
 							}
 							byte[] receiveBytes = memoryStream.ToArray();
 							responseString = Encoding.UTF8.GetString(receiveBytes);
@@ -191,13 +189,11 @@ namespace Shared.DependencyServices
 						using (Stream resultStream = httpWebResponse.GetResponseStream())
 						using (var memoryStream = new MemoryStream())
 						{
-							int bytesRead = 0;
 							byte[] buffer = new byte[1024];
-							while (bytesRead < httpWebResponse.ContentLength)
+							int read;
+							while ((read = resultStream.Read(buffer, 0, buffer.Length)) > 0)
 							{
-								int read = resultStream.Read(buffer, 0, buffer.Length);
 								memoryStream.Write(buffer, 0, read);    // Add response bytes to memory buffer
-								bytesRead += read;
 							}
 							byte[] receiveBytes = memoryStream.ToArray();
 							responseString = Encoding.UTF8.GetString(receiveBytes);
@@ -269,13 +265,11 @@ namespace Shared.DependencyServices
 						using (Stream resultStream = httpWebResponse.GetResponseStream())
 						using (var memoryStream = new MemoryStream())
 						{
-							int bytesRead = 0;
 							byte[] buffer = new byte[1024];
-							while (bytesRead < httpWebResponse.ContentLength)
+							int read;
+							while ((read = resultStream.Read(buffer, 0, buffer.Length)) > 0)
 							{
-								int read = resultStream.Read(buffer, 0, buffer.Length);
 								memoryStream.Write(buffer, 0, read);    // Add response bytes to memory buffer
-								bytesRead += read;
 							}
 							byte[] receiveBytes = memoryStream.ToArray();
 							responseString = Encoding.UTF8.GetString(receiveBytes);
@@ -346,13 +340,11 @@ namespace Shared.DependencyServices
 						using (Stream resultStream = httpWebResponse.GetResponseStream())
 						using (var memoryStream = new MemoryStream())
 						{
-							int bytesRead = 0;
 							byte[] buffer = new byte[1024];
-							while (bytesRead < httpWebResponse.ContentLength)
+							int read;
+							while ((read = resultStream.Read(buffer, 0, buffer.Length)) > 0)
 							{
-								int read = resultStream.Read(buffer, 0, buffer.Length);
 								memoryStream.Write(buffer, 0, read);    // Add response bytes to memory buffer
-								bytesRead += read;
 							}
 							byte[] receiveBytes = memoryStream.ToArray();
 							responseString = Encoding.UTF8.GetString(receiveBytes);
@@ -377,13 +369,11 @@ namespace Shared.DependencyServices
 					Stream resultStream = ex.Response.GetResponseStream();
 					using (var memoryStream = new MemoryStream())
 					{
-						int bytesRead = 0;
 						byte[] buffer = new byte[1024];
-						while (bytesRead < ex.Response.ContentLength)
+						int read;
+						while ((read = resultStream.Read(buffer, 0, buffer.Length)) > 0)
 						{
-							int read = resultStream.Read(buffer, 0, buffer.Length);
 							memoryStream.Write(buffer, 0, read);    // Add response bytes to memory buffer
-							bytesRead += read;
 						}
 						byte[] receiveBytes = memoryStream.ToArray();
 						responseString = Encoding.UTF8.GetString(receiveBytes);
@@ -441,13 +431,11 @@ namespace Shared.DependencyServices
 						using (Stream resultStream = httpWebResponse.GetResponseStream())
 						using (var memoryStream = new MemoryStream())
 						{
-							int bytesRead = 0;
 							byte[] buffer = new byte[1024];
-							while (bytesRead < httpWebResponse.ContentLength)
+							int read;
+							while ((read = resultStream.Read(buffer, 0, buffer.Length)) > 0)
 							{
-								int read = resultStream.Read(buffer, 0, buffer.Length);
 								memoryStream.Write(buffer, 0, read);    // Add response bytes to memory buffer
-								bytesRead += read;
 							}
 							byte[] receiveBytes = memoryStream.ToArray();
 							responseString = Encoding.UTF8.GetString(receiveBytes);
@@ -519,13 +507,11 @@ namespace Shared.DependencyServices
 						using (Stream resultStream = httpWebResponse.GetResponseStream())
 						using (var memoryStream = new MemoryStream())
 						{
-							int bytesRead = 0;
 							byte[] buffer = new byte[1024];
-							while (bytesRead < httpWebResponse.ContentLength)
+							int read;
+							while ((read = resultStream.Read(buffer, 0, buffer.Length)) > 0)
 							{
-								int read = resultStream.Read(buffer, 0, buffer.Length);
 								memoryStream.Write(buffer, 0, read);    // Add response bytes to memory buffer
-								bytesRead += read;
 							}
 							byte[] receiveBytes = memoryStream.ToArray();
 							responseString = Encoding.UTF8.GetString(receiveBytes);
@@ -593,13 +579,11 @@ namespace Shared.DependencyServices
 						using (Stream resultStream = httpWebResponse.GetResponseStream())
 						using (var memoryStream = new MemoryStream())
 						{
-							int bytesRead = 0;
 							byte[] buffer = new byte[1024];
-							while (bytesRead < httpWebResponse.ContentLength)
+							int read;
+							while ((read = resultStream.Read(buffer, 0, buffer.Length)) > 0)
 							{
-								int read = resultStream.Read(buffer, 0, buffer.Length);
 								memoryStream.Write(buffer, 0, read);    // Add response bytes to memory buffer
-								bytesRead += read;
 							}
 							byte[] receiveBytes = memoryStream.ToArray();
 							responseString = Encoding.UTF8.GetString(receiveBytes);
@@ -661,13 +645,11 @@ namespace Shared.DependencyServices
 						using (Stream resultStream = httpWebResponse.GetResponseStream())
 						using (var memoryStream = new MemoryStream())
 						{
-							int bytesRead = 0;
 							byte[] buffer = new byte[1024];
-							while (bytesRead < httpWebResponse.ContentLength)
+							int read;
+							while ((read = resultStream.Read(buffer, 0, buffer.Length)) > 0)
 							{
-								int read = resultStream.Read(buffer, 0, buffer.Length);
 								memoryStream.Write(buffer, 0, read);    // Add response bytes to memory buffer
-								bytesRead += read;
 							}
 							byte[] receiveBytes = memoryStream.ToArray();
 							responseString = Encoding.UTF8.GetString(receiveBytes);
@@ -740,13 +722,11 @@ namespace Shared.DependencyServices
 						using (Stream resultStream = httpWebResponse.GetResponseStream())
 						using (var memoryStream = new MemoryStream())
 						{
-							int bytesRead = 0;
 							byte[] buffer = new byte[1024];
-							while (bytesRead < httpWebResponse.ContentLength)
+							int read;
+							while ((read = resultStream.Read(buffer, 0, buffer.Length)) > 0)
 							{
-								int read = resultStream.Read(buffer, 0, buffer.Length);
 								memoryStream.Write(buffer, 0, read);    // Add response bytes to memory buffer
-								bytesRead += read;
 							}
 							responseBytes = memoryStream.ToArray();
 						} // End using (ms)
@@ -832,13 +812,11 @@ namespace Shared.DependencyServices
 						using (Stream resultStream = httpWebResponse.GetResponseStream())
 						using (var memoryStream = new MemoryStream())
 						{
-							int bytesRead = 0;
 							byte[] buffer = new byte[1024];
-							while (bytesRead < httpWebResponse.ContentLength)
+							int read;
+							while ((read = resultStream.Read(buffer, 0, buffer.Length)) > 0)
 							{
-								int read = resultStream.Read(buffer, 0, buffer.Length);
 								memoryStream.Write(buffer, 0, read);    // Add response bytes to memory buffer
-								bytesRead += read;
 							}
 							byte[] receiveBytes = memoryStream.ToArray();
 							responseString = Encoding.UTF8.GetString(receiveBytes);
