@@ -1767,14 +1767,12 @@ namespace VelneNia.IonicRelated
             // the dialog is sent with an empty button list.
             if (button1 != null)
             {
-                var okButton1 = button1;
-                errorHandler.ErrorButtons.Add(okButton1);
+                errorHandler.ErrorButtons.Add(button1);
             }
 
             if (button2 != null)
             {
-                var okButton2 = button2;
-                errorHandler.ErrorButtons.Add(okButton2);
+                errorHandler.ErrorButtons.Add(button2);
             }
 
             errorHandler.ErrorTimestamp = null;

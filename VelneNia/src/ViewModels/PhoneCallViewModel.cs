@@ -60,7 +60,7 @@ namespace VelneNia.ViewModels
                     // Exceptions are logged and reported to the callback as a failure. The
                     // category text is shared with the other methods here.
                     Logger.LogErrorMessage("Login view model", exception.Message, exception);
-                    IonicCallback.PhoneCallAdded(false, (int) default(BackendErrorCode), AppLexicon.GetCaption(AppCaptionId.PHONE_CALL_ERROR_UNKNOWN));
+                    IonicCallback.PhoneCallAdded(false, (int)BackendErrorCode.None, AppLexicon.GetCaption(AppCaptionId.PHONE_CALL_ERROR_UNKNOWN));
                 }
             };
 
@@ -108,7 +108,7 @@ namespace VelneNia.ViewModels
                 catch (Exception exception)
                 {
                     Logger.LogErrorMessage("Login view model", exception.Message, exception);
-                    IonicCallback.PhoneCallUpdated(false, (int)default(BackendErrorCode), AppLexicon.GetCaption(AppCaptionId.PHONE_CALL_ERROR_UNKNOWN));
+                    IonicCallback.PhoneCallUpdated(false, (int)BackendErrorCode.None, AppLexicon.GetCaption(AppCaptionId.PHONE_CALL_ERROR_UNKNOWN));
                 }
             };
 
@@ -151,7 +151,7 @@ namespace VelneNia.ViewModels
                 catch (Exception exception)
                 {
                     Logger.LogErrorMessage("Login view model", exception.Message, exception);
-                    IonicCallback.PhoneCallDeleted(false, (int)default(BackendErrorCode), AppLexicon.GetCaption(AppCaptionId.PHONE_CALL_ERROR_UNKNOWN));
+                    IonicCallback.PhoneCallDeleted(false, (int)BackendErrorCode.None, AppLexicon.GetCaption(AppCaptionId.PHONE_CALL_ERROR_UNKNOWN));
                 }
             };
 
