@@ -115,14 +115,9 @@ namespace Shared.DependencyServices
 						using (Stream resultStream = httpWebResponse.GetResponseStream())
 						using (var memoryStream = new MemoryStream())
 						{
-							byte[] buffer = new byte[1024];
-							// The loop reads until the stream reports its end, so a missing or
+							// The copy reads until the stream reports its end, so a missing or
 							// wrong ContentLength does not affect the result.
-							int read;
-							while ((read = resultStream.Read(buffer, 0, buffer.Length)) > 0)
-							{
-								memoryStream.Write(buffer, 0, read);    // Add response bytes to memory buffer
-							}
+							resultStream.CopyTo(memoryStream);    // Add response bytes to memory buffer
 							byte[] receiveBytes = memoryStream.ToArray();
 							responseString = Encoding.UTF8.GetString(receiveBytes);
 						} // End using (ms)
@@ -189,12 +184,7 @@ namespace Shared.DependencyServices
 						using (Stream resultStream = httpWebResponse.GetResponseStream())
 						using (var memoryStream = new MemoryStream())
 						{
-							byte[] buffer = new byte[1024];
-							int read;
-							while ((read = resultStream.Read(buffer, 0, buffer.Length)) > 0)
-							{
-								memoryStream.Write(buffer, 0, read);    // Add response bytes to memory buffer
-							}
+							resultStream.CopyTo(memoryStream);    // Add response bytes to memory buffer
 							byte[] receiveBytes = memoryStream.ToArray();
 							responseString = Encoding.UTF8.GetString(receiveBytes);
 						} // End using (ms)
@@ -265,12 +255,7 @@ namespace Shared.DependencyServices
 						using (Stream resultStream = httpWebResponse.GetResponseStream())
 						using (var memoryStream = new MemoryStream())
 						{
-							byte[] buffer = new byte[1024];
-							int read;
-							while ((read = resultStream.Read(buffer, 0, buffer.Length)) > 0)
-							{
-								memoryStream.Write(buffer, 0, read);    // Add response bytes to memory buffer
-							}
+							resultStream.CopyTo(memoryStream);    // Add response bytes to memory buffer
 							byte[] receiveBytes = memoryStream.ToArray();
 							responseString = Encoding.UTF8.GetString(receiveBytes);
 						} // End using (ms)
@@ -340,12 +325,7 @@ namespace Shared.DependencyServices
 						using (Stream resultStream = httpWebResponse.GetResponseStream())
 						using (var memoryStream = new MemoryStream())
 						{
-							byte[] buffer = new byte[1024];
-							int read;
-							while ((read = resultStream.Read(buffer, 0, buffer.Length)) > 0)
-							{
-								memoryStream.Write(buffer, 0, read);    // Add response bytes to memory buffer
-							}
+							resultStream.CopyTo(memoryStream);    // Add response bytes to memory buffer
 							byte[] receiveBytes = memoryStream.ToArray();
 							responseString = Encoding.UTF8.GetString(receiveBytes);
 						} // End using (ms)
@@ -369,12 +349,7 @@ namespace Shared.DependencyServices
 					Stream resultStream = ex.Response.GetResponseStream();
 					using (var memoryStream = new MemoryStream())
 					{
-						byte[] buffer = new byte[1024];
-						int read;
-						while ((read = resultStream.Read(buffer, 0, buffer.Length)) > 0)
-						{
-							memoryStream.Write(buffer, 0, read);    // Add response bytes to memory buffer
-						}
+						resultStream.CopyTo(memoryStream);    // Add response bytes to memory buffer
 						byte[] receiveBytes = memoryStream.ToArray();
 						responseString = Encoding.UTF8.GetString(receiveBytes);
 					} // End using (ms)
@@ -431,12 +406,7 @@ namespace Shared.DependencyServices
 						using (Stream resultStream = httpWebResponse.GetResponseStream())
 						using (var memoryStream = new MemoryStream())
 						{
-							byte[] buffer = new byte[1024];
-							int read;
-							while ((read = resultStream.Read(buffer, 0, buffer.Length)) > 0)
-							{
-								memoryStream.Write(buffer, 0, read);    // Add response bytes to memory buffer
-							}
+							resultStream.CopyTo(memoryStream);    // Add response bytes to memory buffer
 							byte[] receiveBytes = memoryStream.ToArray();
 							responseString = Encoding.UTF8.GetString(receiveBytes);
 						} // End using (ms)
@@ -507,12 +477,7 @@ namespace Shared.DependencyServices
 						using (Stream resultStream = httpWebResponse.GetResponseStream())
 						using (var memoryStream = new MemoryStream())
 						{
-							byte[] buffer = new byte[1024];
-							int read;
-							while ((read = resultStream.Read(buffer, 0, buffer.Length)) > 0)
-							{
-								memoryStream.Write(buffer, 0, read);    // Add response bytes to memory buffer
-							}
+							resultStream.CopyTo(memoryStream);    // Add response bytes to memory buffer
 							byte[] receiveBytes = memoryStream.ToArray();
 							responseString = Encoding.UTF8.GetString(receiveBytes);
 						} // End using (ms)
@@ -579,12 +544,7 @@ namespace Shared.DependencyServices
 						using (Stream resultStream = httpWebResponse.GetResponseStream())
 						using (var memoryStream = new MemoryStream())
 						{
-							byte[] buffer = new byte[1024];
-							int read;
-							while ((read = resultStream.Read(buffer, 0, buffer.Length)) > 0)
-							{
-								memoryStream.Write(buffer, 0, read);    // Add response bytes to memory buffer
-							}
+							resultStream.CopyTo(memoryStream);    // Add response bytes to memory buffer
 							byte[] receiveBytes = memoryStream.ToArray();
 							responseString = Encoding.UTF8.GetString(receiveBytes);
 						} // End using (ms)
@@ -645,12 +605,7 @@ namespace Shared.DependencyServices
 						using (Stream resultStream = httpWebResponse.GetResponseStream())
 						using (var memoryStream = new MemoryStream())
 						{
-							byte[] buffer = new byte[1024];
-							int read;
-							while ((read = resultStream.Read(buffer, 0, buffer.Length)) > 0)
-							{
-								memoryStream.Write(buffer, 0, read);    // Add response bytes to memory buffer
-							}
+							resultStream.CopyTo(memoryStream);    // Add response bytes to memory buffer
 							byte[] receiveBytes = memoryStream.ToArray();
 							responseString = Encoding.UTF8.GetString(receiveBytes);
 						} // End using (ms)
@@ -722,12 +677,7 @@ namespace Shared.DependencyServices
 						using (Stream resultStream = httpWebResponse.GetResponseStream())
 						using (var memoryStream = new MemoryStream())
 						{
-							byte[] buffer = new byte[1024];
-							int read;
-							while ((read = resultStream.Read(buffer, 0, buffer.Length)) > 0)
-							{
-								memoryStream.Write(buffer, 0, read);    // Add response bytes to memory buffer
-							}
+							resultStream.CopyTo(memoryStream);    // Add response bytes to memory buffer
 							responseBytes = memoryStream.ToArray();
 						} // End using (ms)
 					}
@@ -812,12 +762,7 @@ namespace Shared.DependencyServices
 						using (Stream resultStream = httpWebResponse.GetResponseStream())
 						using (var memoryStream = new MemoryStream())
 						{
-							byte[] buffer = new byte[1024];
-							int read;
-							while ((read = resultStream.Read(buffer, 0, buffer.Length)) > 0)
-							{
-								memoryStream.Write(buffer, 0, read);    // Add response bytes to memory buffer
-							}
+							resultStream.CopyTo(memoryStream);    // Add response bytes to memory buffer
 							byte[] receiveBytes = memoryStream.ToArray();
 							responseString = Encoding.UTF8.GetString(receiveBytes);
 						} // End using (ms)
