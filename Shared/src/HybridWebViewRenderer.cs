@@ -117,8 +117,7 @@ namespace Shared
         {
             // The map is cleared first, since a second page load would otherwise add duplicate
             // keys, and Dictionary.Add would throw.
-            if (ActionRoles.Count > 0)
-                ActionRoles.Clear();
+            ActionRoles.Clear();
 
             /* native utility */
             ActionRoles.Add("Nav:PutAppInBackground", "PutAppInBackground");
