@@ -41,7 +41,7 @@ namespace VelneNia.DataAccessLayer
                 // filter to run in memory after all rows are loaded.
                 calls = ((IEnumerable<Call>)Database.GetInstance().DatabaseConnection.Table<Call>()).Where(storedCall =>
                  
-                storedCall.Users != null && storedCall.Users.Any(user => user.ExternalIdentifier == IdentityLookup.currentUser)
+                (storedCall.Users ?? new List<Employee>()).Any(user => user.ExternalIdentifier == IdentityLookup.currentUser)
                 ).ToList();
 
 
@@ -62,7 +62,7 @@ namespace VelneNia.DataAccessLayer
 
                 calls = ((IEnumerable<Call>)Database.GetInstance().DatabaseConnection.Table<Call>()).Where(storedCall =>
 
-                storedCall.Users != null && storedCall.Users.Any(user => user.ExternalIdentifier == IdentityLookup.currentUser)
+                (storedCall.Users ?? new List<Employee>()).Any(user => user.ExternalIdentifier == IdentityLookup.currentUser)
                 ).Skip(SkipCount).Take(LimitCount).ToList();
 
 

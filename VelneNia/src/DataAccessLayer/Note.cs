@@ -40,7 +40,7 @@ namespace VelneNia.DataAccessLayer
 			List<Note> notes = new List<Note> ();
             lock (Database.GetInstance ().DatabaseLock) {
 				notes = Database.GetInstance().DatabaseConnection.Table<Note>().ToList().Where (storedNote => 
-							storedNote.Users != null && storedNote.Users.Any(user => user.ExternalIdentifier == IdentityLookup.currentUser)).ToList();
+							(storedNote.Users ?? new List<Employee>()).Any(user => user.ExternalIdentifier == IdentityLookup.currentUser)).ToList();
 			}
             return notes;
         }
@@ -103,7 +103,7 @@ namespace VelneNia.DataAccessLayer
             lock (Database.GetInstance().DatabaseLock)
             {
                 notes = Database.GetInstance().DatabaseConnection.Table<Note>().ToList().Where(storedNote =>
-                    storedNote.Users != null && storedNote.Users.Any(user => user.ExternalIdentifier == IdentityLookup.currentUser)).Skip(SkipCount).Take(LimitCount).ToList();
+                    (storedNote.Users ?? new List<Employee>()).Any(user => user.ExternalIdentifier == IdentityLookup.currentUser)).Skip(SkipCount).Take(LimitCount).ToList();
             }
             return notes;
         }

@@ -46,7 +46,7 @@ namespace VelneNia.DataAccessLayer
                 // Users is JSON stored in a text column, so the filter cannot run in SQL;
                 // AsEnumerable loads every row and filters in memory.
                 todos = Database.GetInstance().DatabaseConnection.Table<ToDos>().AsEnumerable()
-                    .Where(storedTodo => storedTodo.Users != null && storedTodo.Users.Any(user => user.ExternalIdentifier == IdentityLookup.currentUser ||
+                    .Where(storedTodo => (storedTodo.Users ?? new List<Employee>()).Any(user => user.ExternalIdentifier == IdentityLookup.currentUser ||
                             userGroupRelations.Any(group => group.LeftEntityExternalIdentifier == user.ExternalIdentifier))).ToList();
                 StringUtils.PreFillInformation(todos);
             }
@@ -61,7 +61,7 @@ namespace VelneNia.DataAccessLayer
                 // Unlike GetToDos this checks only direct assignment, not group membership, and
                 // pages after filtering so Skip and Take count matching to-dos only.
                 todos = Database.GetInstance().DatabaseConnection.Table<ToDos>().AsEnumerable()
-                    .Where(storedTodo => storedTodo.Users != null && storedTodo.Users.Any(user => user.ExternalIdentifier == IdentityLookup.currentUser)).Skip(SkipCount).Take(LimitCount).ToList();
+                    .Where(storedTodo => (storedTodo.Users ?? new List<Employee>()).Any(user => user.ExternalIdentifier == IdentityLookup.currentUser)).Skip(SkipCount).Take(LimitCount).ToList();
             }
             StringUtils.PreFillInformation(todos);
             return todos;
