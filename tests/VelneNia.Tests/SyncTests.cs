@@ -28,6 +28,17 @@ namespace VelneNia.Tests
 			Assert.Contains("\"loggedIn\":\"false\"", answer);
 			Assert.Contains("Invalid account number, user name or password.", answer);
 			Assert.Contains("\"ErrorInfo\":\"Invalid credentials. Please check login credentials and try again.\"", answer);
+
+			// A database of an older version gets the missing column before its version is stamped.
+			var connection = Database.GetInstance().DatabaseConnection;
+			lock (Database.GetInstance().DatabaseLock)
+			{
+				connection.Execute("alter table \"ContactImage\" drop column \"IsMain\"");
+				connection.Execute("PRAGMA user_version = 0");
+			}
+			Database.GetInstance().MigrateDatabase();
+			Assert.Equal(1, connection.ExecuteScalar<int>("select count(*) from pragma_table_info('ContactImage') where name = 'IsMain'"));
+			Assert.Equal(1, connection.ExecuteScalar<int>("PRAGMA user_version"));
 		}
 
 		[Fact]

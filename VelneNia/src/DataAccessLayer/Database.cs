@@ -72,9 +72,9 @@ namespace VelneNia.DataAccessLayer
 		{
 			try 
 			{
-				// The migrations run on a background thread, and this method does not wait for
-				// them to finish.
-				ThreadUtils.ExecuteOnBackgroundThreadWithDelay(() => {
+				// The migrations run on a background thread, and this method waits for them to
+				// finish; a failure is rethrown, so the caller doesn't stamp the schema version.
+				ThreadUtils.ExecuteOnBackgroundTaskWithDelay(() => {
 					Contact.MigrateDatabaseStructure();
 					Matter.MigrateDatabaseStructure();
 					Calendar.MigrateDatabaseStructure();
@@ -93,11 +93,12 @@ namespace VelneNia.DataAccessLayer
 					WorkCode.MigrateDatabaseStructure();
 					ContactImage.MigrateDatabaseStructure();
 					SessionParameter.MigrateDatabaseStructure();
-				}, 0);
+				}, 0).Wait();
 			}
 			catch(Exception e)
 			{
 				Logger.LogErrorMessage("Database Migration",  string.Format("Failed to database migration with error {0}.", e.ToString()));
+				throw;
 			}
 		}
 
