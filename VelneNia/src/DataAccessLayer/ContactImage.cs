@@ -196,8 +196,8 @@ namespace VelneNia.DataAccessLayer
         }
 
         /// <summary>
-        /// Deleted entries are resolved through the stored row, so the row has to stay until sync.
-        /// A missing row throws a NullReferenceException here.
+        /// Deleted entries are resolved through the stored row; an entry whose row is gone is
+        /// skipped, as for contacts.
         /// </summary>
         public static List<string> GetContactImageIdsWithDeleted()
         {
@@ -208,7 +208,8 @@ namespace VelneNia.DataAccessLayer
                 foreach (var entry in mobileDeltaEntries)
                 {
                     var storedContactImage = GetContactImageWithIdentifier(entry.Identifier);
-                    contactImageExternalIds.Add(storedContactImage.ExternalIdentifier);
+                    if (storedContactImage != null)
+                        contactImageExternalIds.Add(storedContactImage.ExternalIdentifier);
                 }
             }
             return contactImageExternalIds;
