@@ -260,10 +260,9 @@ namespace VelneNia.ViewModels
             }
         }
         /// <summary>
-        /// async void: callers cannot await it, and an exception from the push is not returned to
-        /// them.
+        /// Returns the push's task, so callers can await it and see an exception from the push.
         /// </summary>
-        public async void CustomPushAsync(Page page, bool animation, bool isModal = false)
+        public async Task CustomPushAsync(Page page, bool animation, bool isModal = false)
         {
             // A push requested while another is still pending is dropped, not queued, which stops
             // double taps opening a page twice.
@@ -276,17 +275,22 @@ namespace VelneNia.ViewModels
         }
         async Task DisplayPage(Page page, bool animation,bool isModal)
         {
-            if (isModal)
+            try
             {
-                await this._contentPage.Navigation.PushModalAsync(page, animation);
+                if (isModal)
+                {
+                    await this._contentPage.Navigation.PushModalAsync(page, animation);
+                }
+                else
+                {
+                    await _contentPage.Navigation.PushAsync(page, animation);
+                }
             }
-            else
+            finally
             {
-                await _contentPage.Navigation.PushAsync(page, animation);
+                // Also reached when the push throws, so later pushes aren't ignored.
+                _pageIsNotBusy = true;
             }
-            // Reached only if the push succeeds; if it throws the flag stays false and later
-            // pushes are ignored.
-            _pageIsNotBusy = true;
         }
         //
         // If the view model is busy this effectively does four things:
