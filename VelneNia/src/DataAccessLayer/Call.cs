@@ -129,7 +129,7 @@ namespace VelneNia.DataAccessLayer
             List<Call> calls = new List<Call>();
             lock (Database.GetInstance().DatabaseLock)
             {
-                calls = Database.GetInstance().DatabaseConnection.Table<Call>().ToList(); 
+                calls = Database.GetInstance().DatabaseConnection.Table<Call>().Where(item => item.ExternalIdentifier == null).ToList(); 
             }
             return calls;
         }

@@ -201,6 +201,7 @@ namespace VelneNia.DataAccessLayer
             lock (Database.GetInstance().DatabaseLock)
             {
                 Matters = (from s in Database.GetInstance().DatabaseConnection.Table<Matter>()
+                    where s.ExternalIdentifier == null
                     select s).ToList();
             }
             return Matters;

@@ -113,7 +113,7 @@ namespace VelneNia.DataAccessLayer
             List<Note> notes = new List<Note>();
             lock (Database.GetInstance().DatabaseLock)
             {
-                notes = Database.GetInstance().DatabaseConnection.Table<Note>().ToList();
+                notes = Database.GetInstance().DatabaseConnection.Table<Note>().Where(item => item.ExternalIdentifier == null).ToList();
             }
             return notes;
         }

@@ -113,7 +113,7 @@ namespace VelneNia.DataAccessLayer
             List<ToDos> todosList = new List<ToDos>();
             lock (Database.GetInstance().DatabaseLock)
             {
-                todosList = Database.GetInstance().DatabaseConnection.Table<ToDos>().ToList();
+                todosList = Database.GetInstance().DatabaseConnection.Table<ToDos>().Where(item => item.ExternalIdentifier == null).ToList();
             }
             return todosList;
         }
