@@ -23,7 +23,7 @@ namespace VelneNia.Tests
 		static string ReturnToApp(string callback, int after)
 		{
 			Phone.Background();
-			Phone.Foreground();
+			TestDevice.Foreground();
 			return Phone.WaitForScript(callback, after)?.Decoded;
 		}
 

@@ -83,7 +83,7 @@ namespace VelneNia.Tests
 			Phone.Call("PutAppInBackground", "{}").Wait();
 			Phone.MainThread.WaitIdle();
 			Assert.True(Phone.InBackground);
-			Phone.Foreground();
+			TestDevice.Foreground();
 			Assert.False(Phone.InBackground);
 		}
 

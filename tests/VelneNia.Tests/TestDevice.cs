@@ -70,6 +70,16 @@ namespace VelneNia.Tests
 			Assert.True(System.Threading.SpinWait.SpinUntil(() => !SynchronizerMember<bool>("_isProcessing"), 60000));
 		}
 
+		/// <summary>The user returns to the app; a logged-in app's resume runs a sync pass, whose end is waited for so it can't overwrite what the next steps store.</summary>
+		public static void Foreground()
+		{
+			var after = Phone.Scripts.Count;
+			Phone.Foreground();
+			if (!SynchronizerMember<bool>("IsRunning")) return;
+			Phone.WaitForScript("Publish_SyncStarted", after, 10000);
+			Assert.True(System.Threading.SpinWait.SpinUntil(() => !SynchronizerMember<bool>("_isProcessing"), 60000));
+		}
+
 		/// <summary>Logs out as the page does and waits until the server has heard of it.</summary>
 		public static void LogOut()
 		{
